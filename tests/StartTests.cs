@@ -31,5 +31,14 @@ namespace Drametro.Tests
 			Assert.Equal(2, range.code);
 			Assert.Contains("Period: 1 is out of range", range.output);
 		}
+
+		[Fact]
+		public void ALicensedScriptIsRefusedAndNotRun()
+		{
+			var refused = Start("DrametroPro", Sample);
+			Assert.Equal(1, refused.code);
+			Assert.Contains("licence refused: vendor ExampleVendor, product DrametroPro, www.vendor.example, sales@vendor.example", refused.output);
+			Assert.DoesNotContain("#", refused.output);
+		}
 	}
 }

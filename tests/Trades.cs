@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using NinjaTrader.NinjaScript;
 
 namespace Drametro.Tests
@@ -20,6 +22,33 @@ namespace Drametro.Tests
 		public static IEnumerable<double> Run(double from, double step, int n)
 		{
 			for (int i = 0; i < n; i++) yield return from + step * i;
+		}
+
+		/// <summary>A choppy wave from 4500, a quarter-point tick, one 50-lot trade every 6 seconds from 06:30:
+		/// ten trades a 500-volume bar, so the five series all pass 100 bars within the run.</summary>
+		public static List<TradeTick> Wave(int count, int seed = 1, double period = 25, DateTime? start = null)
+		{
+			var random = new Random(seed);
+			var prices = new List<double>();
+			double p = 4500;
+			for (int i = 0; i < count; i++)
+			{
+				double drift = Math.Sin(i / period) * 0.6 + Math.Sin(i / 7.0) * 0.3;
+				p += Math.Round((drift + (random.NextDouble() - 0.5) * 1.2) * 4) / 4;
+				prices.Add(p);
+			}
+			return Path(start ?? new DateTime(2024, 3, 4, 6, 30, 0), prices, 50, 6);
+		}
+
+		/// <summary>The log lines of bar n of the primary series.</summary>
+		public static IEnumerable<string> AtBar(this Host host, int n)
+		{
+			return host.Log.Where(l => l.Contains("[0] #" + n + " "));
+		}
+
+		public static int BarOf(string line)
+		{
+			return int.Parse(Regex.Match(line, @"\[0\] #(\d+) ").Groups[1].Value);
 		}
 
 		public static T Script<T>(Host host, Action<T> set = null) where T : NinjaScriptBase, new()

@@ -605,17 +605,17 @@ namespace NinjaTrader.NinjaScript.Indicators
 			}
 
 			// --- Master UI override ---
-			if (SelectedMode != TradingMode.Manual)
+			if (SelectedMode != TradingMode.Autopilot)
 				autopilotSelectedMode = SelectedMode;
 		}
 
 
 		// ====== Regime-aware divergence start helper ======
-		// Manual follows the autopilot-selected mode. Other modes map a preset value.
+		// Autopilot follows the autopilot-selected mode. Other modes map a preset value.
 
 		private int GetDivergenceStartByMode()
 		{
-			TradingMode mode = (SelectedMode == TradingMode.Manual) ? autopilotSelectedMode : SelectedMode;
+			TradingMode mode = (SelectedMode == TradingMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
 
 			const int presetTrack   = OW_RANGE_LOOK;  // allow earliest divergence wave to begin
 			const int presetSport   = 15; // never earliest; still scalp friendly
@@ -668,7 +668,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 		/// </summary>
 		private int GetDivergenceLookbackByMode()
 		{
-			TradingMode mode = (SelectedMode == TradingMode.Manual) ? autopilotSelectedMode : SelectedMode;
+			TradingMode mode = (SelectedMode == TradingMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
 
 			// Regime-true lookback: how far back we can see divergence arm
 			const int lbTrack   = 50;   // swing context
@@ -719,7 +719,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 		// ---- MicFrac/Bias External Time Frame
 		private int GetLinRegPeriodByMode()
 		{
-			TradingMode mode = (SelectedMode == TradingMode.Manual) ? autopilotSelectedMode : SelectedMode;
+			TradingMode mode = (SelectedMode == TradingMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
 
 			// If BIP is a volume chart, scale by sqrt(300/P) to preserve lookback across bar sizes
 			var bp = BarsArray[BarsInProgress].BarsPeriod;
@@ -824,6 +824,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				s3BullDivAbs  = absBar;
 				// S3 REDO: allow another flip attempt for this new div
 				s3BullFired   = false;
+				s3BullFiredThisArm = false;
 				s3BullWaiting = true;
 				s3BullArmBar = CurrentBar;          // our S3 window starts NOW
 			}
@@ -851,6 +852,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				s3BearDivAbs  = absBar;
 				// S3 REDO: allow another flip attempt for this new div
 				s3BearFired   = false;
+				s3BearFiredThisArm = false;
 				s3BearWaiting = true;
 				s3BearArmBar = CurrentBar;          // our S3 window starts NOW
 			}
@@ -1467,7 +1469,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 		// --- compute effective gate based on current mode (uses ModeGate chart-multiplier) ---
 		private double CurrentEnterGate()
 		{
-			TradingMode mode = (SelectedMode == TradingMode.Manual) ? autopilotSelectedMode : SelectedMode;
+			TradingMode mode = (SelectedMode == TradingMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
 			return ModeGate(mode) * 0.95;  // 5% softer so we fire as the wave is happening, not after
 		}
 
@@ -2728,7 +2730,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 
 			UpdateTrendStateFromFlips();			
 			// === Auto Mode re-eval every bar (keep this) ===
-			if (SelectedMode != TradingMode.Manual)
+			if (SelectedMode != TradingMode.Autopilot)
 			{
 				autopilotSelectedMode = SelectedMode;
 			}
