@@ -105,14 +105,13 @@ namespace NinjaTrader.NinjaScript
 				{
 					Bar bar = closes[next].bar;
 					int bip = closes[next].bip;
-					if (strategy != null && !realtime) strategy.Work(bip, bar.Open, bar.High, bar.Low, bar.Time);
 					script.bars[bip].List.Add(bar);
 					script.bip = bip;
-					if (strategy != null && !realtime) strategy.lastPrice = bar.Close;
+					if (strategy != null && !realtime) { strategy.Work(bip, bar.Open, bar.High, bar.Low, bar.Time); strategy.lastPrice = bar.Close; }
 					script.RunBarUpdate();
 					if (bip == 0) Plotted(script);
 					if (bip == 0 && strategy != null && strategy.IsExitOnSessionCloseStrategy && dayEnds.Contains(bar))
-						strategy.Close(bar.Close, bar.Time, "Exit on session close");
+						strategy.ClosePosition(bar.Close, bar.Time, "Exit on session close");
 				}
 			}
 			script.bip = 0;

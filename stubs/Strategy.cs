@@ -194,7 +194,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 			order.AverageFillPrice = price;
 			if (order.IsEntry)
 			{
-				if (Direction == -order.Side) Close(price, time, "Close position");
+				if (Direction == -order.Side) ClosePosition(price, time, "Close position");
 				Position.MarketPosition = order.Side > 0 ? MarketPosition.Long : MarketPosition.Short;
 				Position.Quantity = order.Quantity;
 				Position.AveragePrice = price;
@@ -214,14 +214,14 @@ namespace NinjaTrader.NinjaScript.Strategies
 			else
 			{
 				Update(order, OrderState.Filled);
-				Close(price, time, order.Name);
+				ClosePosition(price, time, order.Name);
 			}
 		}
 
 		private DateTime entryTime;
 
 		/// <summary>Closes the position at a price, books the trade, and cancels the exits still working.</summary>
-		internal void Close(double price, DateTime time, string exitName)
+		internal void ClosePosition(double price, DateTime time, string exitName)
 		{
 			if (Direction == 0) return;
 			var trade = new Trade { MarketPosition = Position.MarketPosition, Quantity = Position.Quantity, EntryPrice = Position.AveragePrice,

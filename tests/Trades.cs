@@ -37,7 +37,16 @@ namespace Drametro.Tests
 				p += Math.Round((drift + (random.NextDouble() - 0.5) * 1.2) * 4) / 4;
 				prices.Add(p);
 			}
-			return Path(start ?? new DateTime(2024, 3, 4, 6, 30, 0), prices, 50, 6);
+			var trades = Path(start ?? new DateTime(2024, 3, 4, 6, 30, 0), prices, 50, 6);
+			// A session runs 06:30 to 13:00; the next trades go on at 06:30 the next day.
+			TimeSpan shift = TimeSpan.Zero;
+			for (int i = 0; i < trades.Count; i++)
+			{
+				DateTime t = trades[i].Time + shift;
+				if (t.TimeOfDay > new TimeSpan(13, 0, 0)) { shift += t.Date.AddDays(1).AddHours(6.5) - t; t = t.Date.AddDays(1).AddHours(6.5); }
+				trades[i] = new TradeTick(t, trades[i].Price, trades[i].Volume);
+			}
+			return trades;
 		}
 
 		/// <summary>The log lines of bar n of the primary series.</summary>

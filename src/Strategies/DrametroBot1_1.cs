@@ -3,8 +3,6 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using NinjaTrader.Cbi;
-using NinjaTrader.Custom.AddOns;
-using NinjaTrader.Custom.AddOns.AU;
 using NinjaTrader.Data;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.Chart;
@@ -23,14 +21,6 @@ using NinjaTrader.Gui.Tools;
 
 namespace NinjaTrader.NinjaScript.Strategies
 {
-	public enum TradingBotMode
-    {
-        Auto,
-        Track,
-        Sport,
-        Comfort,
-        Eco
-    }
     public class DrametroBot : Strategy
     {
 		 #region UI Variables
@@ -643,7 +633,7 @@ else
 			#endregion
 			#region Display of AutoMo Mode
 			// Draw / refresh a display of the mode on chart (removes previous instance)
-			 if (SelectedMode != TradingBotMode.Auto)
+			 if (SelectedMode != TradingBotMode.Autopilot)
 			{
 				// A fixed mode overrides the autopilot for display too. The same override is
 				// applied inside the autopilot update.
@@ -739,6 +729,9 @@ else
 			}
 			
 			#endregion	
+			// Working entries are counted, chased and promoted once per primary bar, before any
+			// new entry is requested.
+			ManagePendingEntries();
 			// Hours are compared as time of day only, and both ends are inclusive. The Start/End
 			// date parts are ignored, so a window that crosses midnight never matches.
 			bool validTradingHour = ok_to_trade == true && Times[0][0].TimeOfDay >= Start.TimeOfDay && Times[0][0].TimeOfDay <= End.TimeOfDay;	
@@ -1355,7 +1348,7 @@ else
 			}
 
 			// Honor explicit selection if not Auto
-			if (SelectedMode != TradingBotMode.Auto)
+			if (SelectedMode != TradingBotMode.Autopilot)
 			{
 				autopilotSelectedMode = SelectedMode;
 			}
@@ -1364,7 +1357,7 @@ else
 		#region Calculation of Lookback & Start Price
 		private int GetDivergenceStartByMode()
 		{
-			TradingBotMode mode = SelectedMode == TradingBotMode.Auto 
+			TradingBotMode mode = SelectedMode == TradingBotMode.Autopilot 
 				? autopilotSelectedMode 
 				: SelectedMode;
 
@@ -1419,7 +1412,7 @@ else
 		
 		private int GetDivergenceLookbackByMode()
 		{
-			TradingBotMode mode = SelectedMode == TradingBotMode.Auto 
+			TradingBotMode mode = SelectedMode == TradingBotMode.Autopilot 
 				? autopilotSelectedMode 
 				: SelectedMode;
 
@@ -1478,7 +1471,7 @@ else
 		#region Auto Lin Reg Period
         private int GetLinRegPeriodByMode()
         {
-			   TradingBotMode mode = (SelectedMode == TradingBotMode.Auto) 
+			   TradingBotMode mode = (SelectedMode == TradingBotMode.Autopilot) 
 				? autopilotSelectedMode 
 				: SelectedMode;
 
@@ -1573,6 +1566,7 @@ else
 			{
 				s3BullDivAbs   = sigAbs;
 				s3BullFired    = false;
+				s3BullFiredThisArm = false;
 				s3BullWaiting  = true;
 				s3BullArmBar   = CurrentBar;
 			}
@@ -1595,6 +1589,7 @@ else
 			{
 				s3BearDivAbs   = sigAbs;
 				s3BearFired    = false;
+				s3BearFiredThisArm = false;
 				s3BearWaiting  = true;
 				s3BearArmBar   = CurrentBar;
 			}
@@ -2382,7 +2377,7 @@ else
 						}
 						private double CurrentEnterGate()
 						{
-							var mode = SelectedMode == TradingBotMode.Auto ? autopilotSelectedMode : SelectedMode;
+							var mode = SelectedMode == TradingBotMode.Autopilot ? autopilotSelectedMode : SelectedMode;
 							double baseMode = ModeGate(mode); // from Auto-Pilot (Eco/Comfort/Sport/Track)
 							// Example: Sport gate 0.10 * 0.95 = 0.095. The anticipation tests use
 							// 85% of that, about 0.081.

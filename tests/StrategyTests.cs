@@ -1,0 +1,118 @@
+using System;
+using System.Linq;
+using NinjaTrader.Cbi;
+using NinjaTrader.NinjaScript.Strategies;
+using Xunit;
+
+namespace Drametro.Tests
+{
+	/// <summary>The jobs both strategies offer, each run behind the licence through the host engine.</summary>
+	public abstract class StrategyTests<T> where T : Strategy
+	{
+		private const double Tick = 0.25;
+		private static StrategyRun Run(params (string, object)[] settings) { return new StrategyRun(typeof(T), 12000, settings); }
+
+		[Fact]
+		public void EntryAtTheCloseFillsAndLeavesByItsStopOrTarget()
+		{
+			var run = Run(("StopLoss", 20), ("StopLoss_To_Profit_Target_Ratio", 0.5));
+			Assert.Contains(run.Entries, e => e.Name == "BUY" && e.Action == "Buy");
+			Assert.Contains(run.Entries, e => e.Name == "SELL*" && e.Action == "SellShort");
+			Assert.All(run.Entries, e => Assert.Equal(run.Close(e.Bar), e.Price));
+
+			var events = run.Events;
+			foreach (var fill in events.Where(e => e.Kind == "filled" && (e.Name == "BUY" || e.Name == "SELL*")))
+			{
+				int side = fill.Name == "BUY" ? 1 : -1;
+				Assert.Contains(events, e => e.Kind == "order" && e.Name == "Stop loss" && e.Bar == fill.Bar && e.Price == fill.FillPrice - side * 20 * Tick);
+				Assert.Contains(events, e => e.Kind == "order" && e.Name == "Profit target" && e.Bar == fill.Bar && e.Price == fill.FillPrice + side * 10 * Tick);
+			}
+			Assert.Contains(run.Host.Metrics, m => m is NinjaTrader.NinjaScript.PerformanceMetrics.PerformanceMetric);
+			Assert.Contains(run.Trades, t => t.ExitName == "Profit target");
+			Assert.Contains(run.Trades, t => t.ExitName == "Stop loss");
+			foreach (var trade in run.Trades)
+			{
+				int side = trade.MarketPosition == MarketPosition.Long ? 1 : -1;
+				double ticks = side * (trade.ExitPrice - trade.EntryPrice) / Tick;
+				if (trade.ExitName == "Profit target") Assert.True(ticks >= 10);
+				else Assert.True(ticks <= -20);
+			}
+		}
+
+		[Fact]
+		public void NoEntryOutsideTheStartEndWindow()
+		{
+			var run = Run(("Start", DateTime.Parse("2000-01-01 09:00")), ("End", DateTime.Parse("2000-01-01 10:00")));
+			Assert.NotEmpty(run.Entries);
+			Assert.All(run.Entries, e => Assert.InRange(e.Time.TimeOfDay, TimeSpan.FromHours(9), TimeSpan.FromHours(10)));
+		}
+
+		[Fact]
+		public void DailyLossLimitStopsEntriesForTheRestOfTheDay()
+		{
+			var settings = new (string, object)[] { ("StopLoss", 20), ("StopLoss_To_Profit_Target_Ratio", 0.5), ("Daily_Max_Loss", -100.0) };
+			// An entry on a day after that day's closed trades have lost more than 100.
+			Func<StrategyRun, bool> entryAfterALossThatDay = r => r.Trades.Any(t =>
+				r.Trades.Where(d => d.ExitTime.Date == t.ExitTime.Date && d.ExitTime <= t.ExitTime).Sum(d => d.ProfitCurrency) < -100 &&
+				r.Entries.Any(e => e.Time.Date == t.ExitTime.Date && e.Time > t.ExitTime));
+
+			// Without the limit the strategy would enter again after a loss on the same day.
+			Assert.True(entryAfterALossThatDay(Run(settings.Take(2).Append(("Daily_Max_Loss", -99999.0)).ToArray())));
+
+			var limited = Run(settings);
+			Assert.False(entryAfterALossThatDay(limited));
+			Assert.True(limited.Entries.Select(e => e.Time.Date).Distinct().Count() > 1, "trading resumes the next day");
+		}
+
+		[Fact]
+		public void WorkingEntryIsPromotedToAMarketableLimitAfterPendingOrderMaxBars()
+		{
+			var run = Run(("StopLoss", 20), ("PendingOrderMaxBars", 3), ("MaxPromotionSlippageTicks", 3));
+			var events = run.Events;
+			var promotions = events.Where(e => e.Kind == "order" && e.Name.EndsWith("_MKT")).ToList();
+			Assert.NotEmpty(promotions);
+			foreach (var promoted in promotions)
+			{
+				var timedOut = events.Last(e => e.Kind == "cancelled" && e.Bar == promoted.Bar);
+				var sent = events.Last(e => e.Kind == "order" && e.Name == timedOut.Name && e.Bar < promoted.Bar);
+				Assert.Equal(3, promoted.Bar - sent.Bar);
+				int side = timedOut.Name == "BUY" ? 1 : -1;
+				Assert.Equal(timedOut.Name == "BUY" ? "BUY_MKT" : "SELL_MKT", promoted.Name);
+				Assert.Equal(run.Close(promoted.Bar) + side * 3 * Tick, promoted.Price);
+			}
+		}
+
+		[Fact]
+		public void AutoExitLeavesALongWhenBearStrengthCrossesTheThreshold()
+		{
+			var run = Run(("StopLoss", 400), ("AutoExit", true));
+			var longs = run.Trades.Where(t => t.MarketPosition == MarketPosition.Long && t.ExitName == "").ToList();
+			Assert.NotEmpty(longs);
+			foreach (var alert in run.Host.Log.Where(l => l.Contains("04: Exit Longs")))
+			{
+				int bar = Trades.BarOf(alert);
+				Assert.Contains(run.Events, e => e.Kind == "order" && e.Action == "Sell" && e.Name == "" && e.Bar == bar);
+				Assert.Contains(run.Host.AtBar(bar), l => System.Text.RegularExpressions.Regex.IsMatch(l, @"BEAR +(8|9|10)0%"));
+			}
+
+			Assert.DoesNotContain(Run(("StopLoss", 400), ("AutoExit", false)).Trades, t => t.ExitName == "");
+		}
+
+		[Fact]
+		public void PositionOpenAtTheDaysLastBarIsClosedThere()
+		{
+			var run = Run(("StopLoss", 400), ("AutoExit", false));
+			var closed = run.Trades.Where(t => t.ExitName == "Exit on session close").ToList();
+			Assert.NotEmpty(closed);
+			var bars = run.Strategy.BarsArray[0];
+			foreach (var trade in closed)
+			{
+				int last = Enumerable.Range(0, bars.Count).Last(i => bars.Times.GetValueAt(i).Date == trade.ExitTime.Date);
+				Assert.Equal(bars.Times.GetValueAt(last), trade.ExitTime);
+				Assert.Equal(bars.Closes.GetValueAt(last), trade.ExitPrice);
+			}
+		}
+	}
+
+	public class DrametroBotTests : StrategyTests<DrametroBot> { }
+}
