@@ -115,4 +115,6 @@ namespace Drametro.Tests
 	}
 
 	public class DrametroBotTests : StrategyTests<DrametroBot> { }
+
+	public class DrametroBotOptimizerTests : StrategyTests<DrametroBotOptimizer> { }
 }

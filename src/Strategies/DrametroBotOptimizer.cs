@@ -240,7 +240,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         /// </summary>
         private double CurrentEnterGate()
         {
-            var m = (SelectedMode == TradingBotOptimizerMode.Auto) ? autopilotSelectedMode : SelectedMode;
+            var m = (SelectedMode == TradingBotOptimizerMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
             return ModeGate(m) * 0.95;
         }
 
@@ -597,7 +597,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         // other bar types use the fixed table.
         private int GetDivergenceStartByMode()
         {
-            var m = (SelectedMode == TradingBotOptimizerMode.Auto) ? autopilotSelectedMode : SelectedMode;
+            var m = (SelectedMode == TradingBotOptimizerMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
             int baseStart;
             switch (m)
             {
@@ -642,7 +642,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         /// </summary>
         private int GetDivergenceLookbackByMode()
         {
-            var m = (SelectedMode == TradingBotOptimizerMode.Auto) ? autopilotSelectedMode : SelectedMode;
+            var m = (SelectedMode == TradingBotOptimizerMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
 
             bool isMin = false;
             int mins = 300;
@@ -684,7 +684,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         /// </summary>
         private int GetLinRegPeriodByMode()
         {
-            var m = (SelectedMode == TradingBotOptimizerMode.Auto) ? autopilotSelectedMode : SelectedMode;
+            var m = (SelectedMode == TradingBotOptimizerMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
             var p = BarsArray[BarsInProgress].BarsPeriod;
 
             if (p.BarsPeriodType == BarsPeriodType.Volume)
@@ -773,12 +773,13 @@ namespace NinjaTrader.NinjaScript.Strategies
             lastBullDivBar = CurrentBar;
             bullArmAbsBar = absBar;
 
-            // The pullback (S3) track keeps its own divergence marker. It resets its fired flag
+            // The pullback (S3) track keeps its own divergence marker. It resets its fired flags
             // only for a newer divergence, so one divergence can trigger at most one S3 entry.
             if (EnableDotFlipS3 && absBar > s3BullDivAbs)
             {
                 s3BullDivAbs    = absBar;
                 s3BullFired     = false;
+                s3BullFiredThisArm = false;
                 s3BullWaiting   = true;
                 s3BullArmBar    = CurrentBar;
             }
@@ -804,6 +805,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
                 s3BearDivAbs  = absBar;
                 s3BearFired   = false;
+                s3BearFiredThisArm = false;
                 s3BearWaiting = true;
                 s3BearArmBar  = CurrentBar;
             }
@@ -2122,7 +2124,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
                 Name = "DrametroBotOptimizer";
                 Description = @"Regime-adaptive signal engine that detects divergence across multiple lookbacks, arms a bar-limited confirmation window and expires cleanly if not confirmed. Auto-tunes by market regime (or fixed mode) and provides clear pre-signal and confirm/expire prompts for discretionary or automated execution.";
-                Calculate = Calculate.OnEachTick;
+                Calculate = Calculate.OnBarClose;
                 IsOverlay = true;
                 BarsRequiredToTrade = 100;
                 EntriesPerDirection = 1;
@@ -2375,7 +2377,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             }
             UpdateTrendStateFromFlips();
 
-            if (SelectedMode != TradingBotOptimizerMode.Auto)
+            if (SelectedMode != TradingBotOptimizerMode.Autopilot)
                 autopilotSelectedMode = SelectedMode;
 
             // The tag is removed and redrawn so the mode label always shows the mode in force on
@@ -2409,9 +2411,24 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
             }
 
+            // Working entries are counted, chased and promoted once per primary bar, before any
+            // new entry is requested.
+            ManagePendingEntries();
+
+            // The day's P/L is CumProfit less the baseline taken at the day's rollover. Past either
+            // daily limit trading stops until the next day.
+            double cumProfit = SystemPerformance.AllTrades.TradesPerformance.Currency.CumProfit;
+            if (cumProfit - Gross_Profit < Daily_Max_Loss || cumProfit - Gross_Profit > Daily_Max_Profit)
+                OkToTrade = false;
+            if (Times[0][0].TimeOfDay < Times[0][1].TimeOfDay)
+            {
+                OkToTrade = true;
+                Gross_Profit = cumProfit;
+            }
+
             // The session test compares time of day inclusively at both ends. A Start later than
             // End gives no in-session bars, since no time can be both after Start and before End.
-            bool inSession = Times[0][0].TimeOfDay >= Start.TimeOfDay && Times[0][0].TimeOfDay <= End.TimeOfDay;
+            bool inSession = OkToTrade && Times[0][0].TimeOfDay >= Start.TimeOfDay && Times[0][0].TimeOfDay <= End.TimeOfDay;
 
             #region DotFlip_S3
             if (EnableDotFlipS3)
@@ -2610,8 +2627,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                 if (isWaitingBull)
                 {
                     int barsSinceDiv = CurrentBar - lastBullDivBar;
-                    // This is a second pullback path, keyed to s3BullFiredThisArm. Nothing in the
-                    // shown code resets that flag, so after it fires once it stays set.
+                    // This is a second pullback path, keyed to s3BullFiredThisArm, which each new
+                    // arm clears, so it fires at most once per arm.
                     if (EnableDotFlipS3 && !s3BullFiredThisArm && barsSinceDiv <= EffectiveWaitBars())
                     {
                         if ((UseTSFilter ? LongFiltersOK() : canTradeLong) && S3_RedThenGreenDotNow())
@@ -3195,7 +3212,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
             // A fixed mode overrides the computed one. The metrics above are still updated,
             // because choppiness and _mBias feed other gates.
-            if (SelectedMode != TradingBotOptimizerMode.Auto)
+            if (SelectedMode != TradingBotOptimizerMode.Autopilot)
                 autopilotSelectedMode = SelectedMode;
         } // end UpdateAutoTradingBotOptimizerMode_AllVolumes_Median
 
