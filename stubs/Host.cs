@@ -55,10 +55,12 @@ namespace NinjaTrader.NinjaScript
 			script.SetState(State.SetDefaults);
 		}
 
+		private DateTime clock;   // the closing bar's time, or in realtime the trade's
+
 		internal void Emit(NinjaScriptBase script, string text)
 		{
 			string at = script.bars.Length > 0 && script.Bars.Count > 0
-				? string.Format("{0:yyyy-MM-dd HH:mm:ss} [{1}] #{2} ", script.Time[0], script.BarsInProgress, script.CurrentBar) : "";
+				? string.Format("{0:yyyy-MM-dd HH:mm:ss} [{1}] #{2} ", clock, script.BarsInProgress, script.CurrentBar) : "";
 			string line = at + text;
 			Log.Add(line);
 			if (Output != null) Output(line);
@@ -98,6 +100,8 @@ namespace NinjaTrader.NinjaScript
 				}
 				if (realtime && strategy != null)
 				{
+					clock = tick.Time;
+					script.bip = 0;
 					strategy.lastPrice = tick.Price;
 					strategy.Work(-1, tick.Price, tick.Price, tick.Price, tick.Time);
 				}
@@ -107,6 +111,7 @@ namespace NinjaTrader.NinjaScript
 					int bip = closes[next].bip;
 					script.bars[bip].List.Add(bar);
 					script.bip = bip;
+					clock = bar.Time;
 					if (strategy != null && !realtime) { strategy.Work(bip, bar.Open, bar.High, bar.Low, bar.Time); strategy.lastPrice = bar.Close; }
 					script.RunBarUpdate();
 					if (bip == 0) Plotted(script);

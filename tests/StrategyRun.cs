@@ -23,13 +23,19 @@ namespace Drametro.Tests
 		public readonly Host Host = new Host();
 		public readonly Strategy Strategy;
 
-		public StrategyRun(Type type, int trades, params (string name, object value)[] settings)
+		public readonly List<TradeTick> Ticks = Tests.Trades.Wave(12000, 1, 15);
+
+		public StrategyRun(Type type, DateTime? realtimeFrom, params (string name, object value)[] settings)
 		{
 			Strategy = (Strategy)Activator.CreateInstance(type);
 			Host.SetDefaults(Strategy);
 			foreach (var s in settings) type.GetProperty(s.name).SetValue(Strategy, s.value);
-			Host.Run(Strategy, Tests.Trades.Wave(trades, 1, 15));
+			Host.RealtimeFrom = realtimeFrom;
+			Host.Run(Strategy, Ticks);
 		}
+
+		/// <summary>The price of the last trade at or before a time.</summary>
+		public double LastPrice(DateTime time) { return Ticks.Last(t => t.Time <= time).Price; }
 
 		private static readonly Regex Line = new Regex(
 			@"^(\S+ \S+) \[0\] #(\d+) (order|filled|cancelled|change) (\w+) \d+ \w+ (?:(?:limit|stop) ([\d.]+)|market) '([^']*)'(?: at ([\d.]+))?");

@@ -10,7 +10,7 @@ namespace Drametro.Tests
 	public abstract class StrategyTests<T> where T : Strategy
 	{
 		private const double Tick = 0.25;
-		private static StrategyRun Run(params (string, object)[] settings) { return new StrategyRun(typeof(T), 12000, settings); }
+		private static StrategyRun Run(params (string, object)[] settings) { return new StrategyRun(typeof(T), null, settings); }
 
 		[Fact]
 		public void EntryAtTheCloseFillsAndLeavesByItsStopOrTarget()
@@ -80,6 +80,27 @@ namespace Drametro.Tests
 				Assert.Equal(timedOut.Name == "BUY" ? "BUY_MKT" : "SELL_MKT", promoted.Name);
 				Assert.Equal(run.Close(promoted.Bar) + side * 3 * Tick, promoted.Price);
 			}
+		}
+
+		[Fact]
+		public void InRealtimeAWorkingBuyIsChasedBelowItsPriceThenPromotedFromTheLastTrade()
+		{
+			var run = new StrategyRun(typeof(T), new DateTime(2024, 3, 4, 10, 0, 0),
+				("StopLoss", 20), ("ChaseTicks", 12), ("PendingOrderMaxBars", 2), ("MaxPromotionSlippageTicks", 2));
+			Assert.Contains(run.Host.Log, l => l.EndsWith("state Realtime"));
+			var events = run.Events;
+
+			var moves = events.Where(e => e.Kind == "change" && e.Name == "BUY").ToList();
+			Assert.NotEmpty(moves);
+			foreach (var move in moves)
+			{
+				double requested = events.Last(e => e.Kind == "order" && e.Name == "BUY" && e.Time <= move.Time).Price;
+				Assert.Equal(Math.Min(requested, run.LastPrice(move.Time) - 12 * Tick), move.Price);
+			}
+
+			var promotions = events.Where(e => e.Kind == "order" && e.Name == "BUY_MKT").ToList();
+			Assert.NotEmpty(promotions);
+			Assert.All(promotions, p => Assert.Equal(run.LastPrice(p.Time) + 2 * Tick, p.Price));
 		}
 
 		[Fact]
