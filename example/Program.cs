@@ -53,7 +53,7 @@ public static class Program
 			Console.Error.WriteLine(e.Message);
 			return 2;
 		}
-		host.MakeInstrument(tickSize, pointValue);
+		host.Instrument = new NinjaTrader.Cbi.Instrument(tickSize, pointValue);
 
 		host.Run(script, Host.ReadTrades(args[1]));
 

@@ -14,8 +14,7 @@ namespace NinjaTrader.NinjaScript
 	{
 		/// <summary>The chart's drawing objects by tag.</summary>
 		public readonly Dictionary<string, DrawingTool> DrawObjects = new Dictionary<string, DrawingTool>();
-		/// <summary>Sounds played, bar colours and outlines set, in order.</summary>
-		public readonly List<string> Sounds = new List<string>();
+		/// <summary>Bar colours and outlines set, by bar.</summary>
 		public readonly Dictionary<int, Brush> BarBrushes = new Dictionary<int, Brush>();
 		public readonly Dictionary<int, Brush> CandleOutlineBrushes = new Dictionary<int, Brush>();
 
@@ -39,7 +38,6 @@ namespace NinjaTrader.NinjaScript
 
 		public void PlaySound(string file)
 		{
-			Sounds.Add(file);
 			Emit("sound " + System.IO.Path.GetFileName(file.Replace('\\', '/')));
 		}
 

@@ -32,8 +32,6 @@ namespace NinjaTrader.NinjaScript
 		/// <summary>The performance metrics created for a strategy's run.</summary>
 		public readonly List<PerformanceMetricBase> Metrics = new List<PerformanceMetricBase>();
 
-		public Instrument MakeInstrument(double tickSize, double pointValue) { return Instrument = new Instrument(tickSize, pointValue); }
-
 		/// <summary>Reads `time,price,volume` lines after a header, time as yyyy-MM-dd HH:mm:ss with optional fractions.</summary>
 		public static List<TradeTick> ReadTrades(string path)
 		{

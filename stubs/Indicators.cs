@@ -74,7 +74,7 @@ namespace NinjaTrader.NinjaScript
 		private int ExtremeBar(ISeries<double> series, int period, int side)
 		{
 			int best = 0;
-			for (int n = 1; n < period && n <= CurrentBar; n++)
+			for (int n = 1; n < period && n < series.Count; n++)
 				if (side * (series[n] - series[best]) > 0) best = n;
 			return best;
 		}

@@ -2,7 +2,6 @@
 // Only the members that src/ calls, written from those callers; the host in Host.cs drives them.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using NinjaTrader.Cbi;
 using NinjaTrader.Data;
 
@@ -55,7 +54,7 @@ namespace NinjaTrader.NinjaScript
 	}
 
 	/// <summary>Licence server stand-in: it always refuses.</summary>
-	public static class LicenseServer
+	internal static class LicenseServer
 	{
 		public static LicenseRefusal Ask(string vendor, string product, string address, string email)
 		{

@@ -94,7 +94,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 		public Position Position { get; private set; } = new Position();
 		public SystemPerformance SystemPerformance { get; private set; } = new SystemPerformance();
 		/// <summary>Every order sent, in order.</summary>
-		public readonly List<Order> Orders = new List<Order>();
+		internal readonly List<Order> Orders = new List<Order>();
 		internal double lastPrice;
 
 		private readonly Dictionary<string, int> stopTicks = new Dictionary<string, int>();
