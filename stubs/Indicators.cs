@@ -146,6 +146,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			double k = 2.0 / (1 + period);
 			return k * value + (1 - k) * previous;
 		}
+
 		// True range of the current bar (its high-low range on the first bar).
 		internal static double TrueRange(Indicator i)
 		{
