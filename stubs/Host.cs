@@ -74,7 +74,7 @@ namespace NinjaTrader.NinjaScript
 			script.ChartControl = new NinjaTrader.Gui.Chart.ChartControl();
 			var strategy = script as Strategy;
 			if (strategy != null)
-				foreach (Type t in script.GetType().Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PerformanceMetricBase)) && !t.IsAbstract))
+				foreach (Type t in typeof(PerformanceMetricBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PerformanceMetricBase)) && !t.IsAbstract))
 					Metrics.Add((PerformanceMetricBase)Activator.CreateInstance(t));
 			script.SetState(State.DataLoaded);
 			script.SetState(State.Historical);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using NinjaTrader.Cbi;
 using NinjaTrader.NinjaScript.Strategies;
@@ -6,8 +7,14 @@ using Xunit;
 
 namespace Drametro.Tests
 {
+	/// <summary>A strategy that notes each OnOrderUpdate it is handed, then handles it as written.</summary>
+	public interface IRecordsOrderUpdates
+	{
+		List<(string name, double limitPrice, OrderState state)> Seen { get; }
+	}
+
 	/// <summary>The jobs both strategies offer, each run behind the licence through the host engine.</summary>
-	public abstract class StrategyTests<T> where T : Strategy
+	public abstract class StrategyTests<T> where T : Strategy, IRecordsOrderUpdates
 	{
 		private const double Tick = 0.25;
 		private static StrategyRun Run(params (string, object)[] settings) { return new StrategyRun(typeof(T), null, settings); }
@@ -96,6 +103,7 @@ namespace Drametro.Tests
 			{
 				double requested = events.Last(e => e.Kind == "order" && e.Name == "BUY" && e.Time <= move.Time).Price;
 				Assert.Equal(Math.Min(requested, run.LastPrice(move.Time) - 12 * Tick), move.Price);
+				Assert.Contains(("BUY", move.Price, OrderState.Working), ((T)run.Strategy).Seen);
 			}
 
 			var promotions = events.Where(e => e.Kind == "order" && e.Name == "BUY_MKT").ToList();
@@ -135,7 +143,31 @@ namespace Drametro.Tests
 		}
 	}
 
-	public class DrametroBotTests : StrategyTests<DrametroBot> { }
+	public class DrametroBotTests : StrategyTests<DrametroBotTests.Recorded>
+	{
+		public class Recorded : DrametroBot, IRecordsOrderUpdates
+		{
+			public List<(string name, double limitPrice, OrderState state)> Seen { get; } = new List<(string, double, OrderState)>();
+			protected override void OnOrderUpdate(Order order, double limitPrice, double stopPrice, int quantity, int filled,
+				double averageFillPrice, OrderState orderState, DateTime time, ErrorCode error, string comment)
+			{
+				Seen.Add((order.Name, limitPrice, orderState));
+				base.OnOrderUpdate(order, limitPrice, stopPrice, quantity, filled, averageFillPrice, orderState, time, error, comment);
+			}
+		}
+	}
 
-	public class DrametroBotOptimizerTests : StrategyTests<DrametroBotOptimizer> { }
+	public class DrametroBotOptimizerTests : StrategyTests<DrametroBotOptimizerTests.Recorded>
+	{
+		public class Recorded : DrametroBotOptimizer, IRecordsOrderUpdates
+		{
+			public List<(string name, double limitPrice, OrderState state)> Seen { get; } = new List<(string, double, OrderState)>();
+			protected override void OnOrderUpdate(Order order, double limitPrice, double stopPrice, int quantity, int filled,
+				double averageFillPrice, OrderState orderState, DateTime time, ErrorCode error, string comment)
+			{
+				Seen.Add((order.Name, limitPrice, orderState));
+				base.OnOrderUpdate(order, limitPrice, stopPrice, quantity, filled, averageFillPrice, orderState, time, error, comment);
+			}
+		}
+	}
 }
