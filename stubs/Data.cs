@@ -81,7 +81,6 @@ namespace NinjaTrader.Cbi
 	public class Instrument
 	{
 		public MasterInstrument MasterInstrument { get; internal set; }
-		internal static readonly Instrument Default = new Instrument(0.25, 50);
 		internal Instrument(double tickSize, double pointValue)
 		{
 			MasterInstrument = new MasterInstrument { TickSize = tickSize, PointValue = pointValue };

@@ -110,7 +110,7 @@ namespace NinjaTrader.NinjaScript
 					script.bars[bip].List.Add(bar);
 					script.bip = bip;
 					clock = bar.Time;
-					if (strategy != null && !realtime) { strategy.Work(bip, bar.Open, bar.High, bar.Low, bar.Time); strategy.lastPrice = bar.Close; }
+					if (strategy != null && !realtime) strategy.Work(bip, bar.Open, bar.High, bar.Low, bar.Time);
 					script.RunBarUpdate();
 					if (bip == 0) Plotted(script);
 					if (bip == 0 && strategy != null && strategy.IsExitOnSessionCloseStrategy && dayEnds.Contains(bar))

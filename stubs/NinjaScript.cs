@@ -121,7 +121,7 @@ namespace NinjaTrader.NinjaScript
 		public PriceSeries[] Volumes { get { return Array.ConvertAll(bars, b => b.Volumes); } }
 		public TimeSeries[] Times { get { return Array.ConvertAll(bars, b => b.Times); } }
 
-		public Instrument Instrument { get { return Host != null ? Host.Instrument : Instrument.Default; } }
+		public Instrument Instrument { get { return Host.Instrument; } }
 		public double TickSize { get { return Instrument.MasterInstrument.TickSize; } }
 
 	}
