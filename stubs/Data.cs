@@ -32,6 +32,13 @@ namespace NinjaTrader.Data
 		internal readonly PriceSeries Opens, Highs, Lows, Closes, Volumes;
 		internal readonly TimeSeries Times;
 
+		/// <summary>The bar that holds a time: the first whose (end) time is at or after it, else the last bar.</summary>
+		public int GetBar(DateTime time)
+		{
+			int index = List.FindIndex(b => b.Time >= time);
+			return index < 0 ? List.Count - 1 : index;
+		}
+
 		public Bars(BarsPeriod period)
 		{
 			BarsPeriod = period;

@@ -26,6 +26,8 @@ namespace NinjaTrader.NinjaScript
 		public Instrument Instrument = new Instrument(0.25, 50);
 		/// <summary>Trades from this time on are played one at a time in State.Realtime.</summary>
 		public DateTime? RealtimeFrom;
+		/// <summary>Runs a strategy as the Strategy Analyzer does: with no chart.</summary>
+		public bool StrategyAnalyzer;
 		/// <summary>One line per event, as the start prints them.</summary>
 		public readonly List<string> Log = new List<string>();
 		public Action<string> Output;
@@ -71,11 +73,14 @@ namespace NinjaTrader.NinjaScript
 			script.bars = new[] { new Bars(Primary) };
 			script.SetState(State.Configure);
 			script.bars = new[] { Primary }.Concat(script.addedSeries).Select(p => new Bars(p)).ToArray();
-			script.ChartControl = new NinjaTrader.Gui.Chart.ChartControl();
 			var strategy = script as Strategy;
+			script.ChartControl = strategy != null && StrategyAnalyzer ? null : new NinjaTrader.Gui.Chart.ChartControl();
 			if (strategy != null)
+			{
+				strategy.IsInStrategyAnalyzer = StrategyAnalyzer;
 				foreach (Type t in typeof(PerformanceMetricBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(PerformanceMetricBase)) && !t.IsAbstract))
 					Metrics.Add((PerformanceMetricBase)Activator.CreateInstance(t));
+			}
 			script.SetState(State.DataLoaded);
 			script.SetState(State.Historical);
 

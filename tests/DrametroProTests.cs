@@ -114,6 +114,20 @@ namespace Drametro.Tests
 		}
 
 		[Fact]
+		public void ValidationWithBothLegsFiresOnTheLastLegAlone()
+		{
+			var host = new Host();
+			host.Run(Trades.Script<DrametroPro>(host, p =>
+			{
+				p.UseValAsEntry_Opt2_TrendStrengthOnly = false;
+				p.UseValAsEntry_Opt3_Both_LastLegWins = true;
+				p.EnableDotCrossStrategy = false;
+				p.EnableDotFlipS3 = false;
+			}), Trades.Wave(3000));
+			Assert.Contains(host.Log, l => l.Contains("Entry Confirmed — Surf the Momentum!"));
+		}
+
+		[Fact]
 		public void ModeLabelShowsAFixedModeOrFollowsTheAutopilot()
 		{
 			Func<Host, List<string>> modes = h => h.Log.Where(l => l.Contains("MODE: ")).Select(l => Regex.Match(l, "MODE: ([A-Z]+)").Groups[1].Value).Distinct().ToList();

@@ -17,20 +17,25 @@ namespace Drametro.Tests
 		public double Price, FillPrice;
 	}
 
-	/// <summary>A strategy run behind the licence over the test's wave, with the settings given by name.</summary>
+	/// <summary>A strategy run behind the licence over the test's wave (or the trades given), with the settings given by name.</summary>
 	internal class StrategyRun
 	{
 		public readonly Host Host = new Host();
 		public readonly Strategy Strategy;
 
-		public readonly List<TradeTick> Ticks = Tests.Trades.Wave(12000, 1, 15);
+		public readonly List<TradeTick> Ticks;
 
 		public StrategyRun(Type type, DateTime? realtimeFrom, params (string name, object value)[] settings)
+			: this(type, host => host.RealtimeFrom = realtimeFrom, Tests.Trades.Wave(12000, 1, 15), settings) { }
+
+		/// <summary>A run over the trades given, on a host set up as the test says.</summary>
+		public StrategyRun(Type type, Action<Host> setUp, List<TradeTick> ticks, params (string name, object value)[] settings)
 		{
+			Ticks = ticks;
 			Strategy = (Strategy)Activator.CreateInstance(type);
 			Host.SetDefaults(Strategy);
 			foreach (var s in settings) type.GetProperty(s.name).SetValue(Strategy, s.value);
-			Host.RealtimeFrom = realtimeFrom;
+			setUp(Host);
 			Host.Run(Strategy, Ticks);
 		}
 

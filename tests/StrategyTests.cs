@@ -44,6 +44,41 @@ namespace Drametro.Tests
 				if (trade.ExitName == "Profit target") Assert.True(ticks >= 10);
 				else Assert.True(ticks <= -20);
 			}
+
+			// The Strategy Analyzer runs it with no chart, and it trades the same.
+			var analyzed = new StrategyRun(typeof(T), host => host.StrategyAnalyzer = true, run.Ticks, ("StopLoss", 20), ("StopLoss_To_Profit_Target_Ratio", 0.5));
+			Assert.Equal(run.Trades.Select(t => t.EntryTime), analyzed.Trades.Select(t => t.EntryTime));
+		}
+
+		[Fact]
+		public void WithLimitPullbackEntryTheLimitRestsAtTheLabelledPullbackPrice()
+		{
+			var run = Run(("StopLoss", 20), ("UseLimitPullbackEntry", true), ("PullbackTicks", 2));
+			Assert.NotEmpty(run.Entries);
+			foreach (var entry in run.Entries)
+			{
+				int side = entry.Name == "BUY" ? 1 : -1;
+				// The label stands three ticks beyond the pullback price.
+				double labelled = run.Strategy.DrawObjects[(side > 0 ? "BullLimit_" : "BearLimit_") + entry.Bar].Anchors[0].Price - side * 3 * Tick;
+				Assert.InRange(entry.Price, labelled - Tick / 2, labelled + Tick / 2);
+				Assert.True(side * (run.Close(entry.Bar) - entry.Price) >= 2 * Tick);
+			}
+		}
+
+		[Fact]
+		public void DotFlipEntryIsOrderedAtTheCloseInsideTheTradingWindow()
+		{
+			var run = new StrategyRun(typeof(T), host => { }, Trades.Wave(12000, 3, 15), ("EnableDotCrossStrategy", false), ("UseTSFilter", false),
+				("StopLoss", 20), ("End", DateTime.Parse("2000-01-01 09:00")));
+			var flips = run.Host.Log.Where(l => l.Contains("Surf the Momentum")).ToList();
+			Assert.NotEmpty(flips);
+			foreach (string flip in flips)
+			{
+				var entry = run.Entries.Single(e => e.Bar == Trades.BarOf(flip));
+				Assert.Equal(flip.EndsWith("Green") ? "BUY" : "SELL*", entry.Name);
+				Assert.Equal(run.Close(entry.Bar), entry.Price);
+				Assert.InRange(entry.Time.TimeOfDay, TimeSpan.FromHours(6.5), TimeSpan.FromHours(9));
+			}
 		}
 
 		[Fact]

@@ -989,7 +989,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 
             if (bull_S1_14_35_A)
             {
-                Draw.Line(this, "BullLine11_" + CurrentBar + "_" + s, false, s, Lows[2][s], 0, Low[0], Brushes.Green, DashStyleHelper.Dash, 3);
+                Draw.Line(this, "BullLine11_" + CurrentBar + "_" + s, false, Times[2][s], Lows[2][s], Time[0], Low[0], Brushes.Green, DashStyleHelper.Dash, 3);
                 // All divergence texts share the tag "oceancurrent", so the latest message
                 // replaces the previous one rather than stacking.
                 Draw.TextFixed(this, "oceancurrent", PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n", TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
@@ -997,13 +997,13 @@ namespace NinjaTrader.NinjaScript.Indicators
             }
             if (bull_S1_28_35_B)
             {
-                Draw.Line(this, "BullLine22_" + CurrentBar + "_" + s, false, s, Lows[2][s], 0, Low[0], Brushes.Blue,  DashStyleHelper.Dash, 3);
+                Draw.Line(this, "BullLine22_" + CurrentBar + "_" + s, false, Times[2][s], Lows[2][s], Time[0], Low[0], Brushes.Blue,  DashStyleHelper.Dash, 3);
                 Draw.TextFixed(this, "oceancurrent", PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n", TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
                 PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
             if (bull_S1_42_35_C)
             {
-                Draw.Line(this, "BullLine33_" + CurrentBar + "_" + s, false, s, Lows[2][s], 0, Low[0], Brushes.DeepSkyBlue, DashStyleHelper.Dash, 3);
+                Draw.Line(this, "BullLine33_" + CurrentBar + "_" + s, false, Times[2][s], Lows[2][s], Time[0], Low[0], Brushes.DeepSkyBlue, DashStyleHelper.Dash, 3);
                 Draw.TextFixed(this, "oceancurrent", PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n", TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
                 PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
@@ -1043,19 +1043,19 @@ namespace NinjaTrader.NinjaScript.Indicators
 
             if (bear_S1_14_35_A)
             {
-                Draw.Line(this, "BearLine11_" + CurrentBar + "_" + s, false, s, Highs[2][s], 0, High[0], Brushes.Red, DashStyleHelper.Dash, 3);
+                Draw.Line(this, "BearLine11_" + CurrentBar + "_" + s, false, Times[2][s], Highs[2][s], Time[0], High[0], Brushes.Red, DashStyleHelper.Dash, 3);
                 Draw.TextFixed(this, "oceancurrent", PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n", TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
                 PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
             if (bear_S1_28_35_B)
             {
-                Draw.Line(this, "BearLine22_" + CurrentBar + "_" + s, false, s, Highs[2][s], 0, High[0], Brushes.Yellow, DashStyleHelper.Dash, 3);
+                Draw.Line(this, "BearLine22_" + CurrentBar + "_" + s, false, Times[2][s], Highs[2][s], Time[0], High[0], Brushes.Yellow, DashStyleHelper.Dash, 3);
                 Draw.TextFixed(this, "oceancurrent", PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n", TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
                 PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
             if (bear_S1_42_35_C)
             {
-                Draw.Line(this, "BearLine33_" + CurrentBar + "_" + s, false, s, Highs[2][s], 0, High[0], Brushes.DeepPink, DashStyleHelper.Dash, 3);
+                Draw.Line(this, "BearLine33_" + CurrentBar + "_" + s, false, Times[2][s], Highs[2][s], Time[0], High[0], Brushes.DeepPink, DashStyleHelper.Dash, 3);
                 Draw.TextFixed(this, "oceancurrent", PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n", TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
                 PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
@@ -1380,30 +1380,32 @@ namespace NinjaTrader.NinjaScript.Indicators
                   Stochastics3.D[0] < 50 );
 
             if (bull_S1_14_35_A)
+            {
                 Draw.Line(this, "BullLine1_" + CurrentBar + "_" + s, false, s, Low[s], 0, Low[0], Brushes.Green,      DashStyleHelper.Solid, 3);
-
-            Draw.TextFixed(this, "oceancurrent",
-                PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
-                TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
-                Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+                Draw.TextFixed(this, "oceancurrent",
+                    PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
+                    TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
+                    Brushes.Transparent, Brushes.Transparent, 0);
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+            }
             if (bull_S1_28_35_B)
+            {
                 Draw.Line(this, "BullLine2_" + CurrentBar + "_" + s, false, s, Low[s], 0, Low[0], Brushes.Blue,  DashStyleHelper.Solid, 3);
-            Draw.TextFixed(this, "oceancurrent",
-                PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
-                TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
-                Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+                Draw.TextFixed(this, "oceancurrent",
+                    PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
+                    TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
+                    Brushes.Transparent, Brushes.Transparent, 0);
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+            }
             if (bull_S1_42_35_C)
+            {
                 Draw.Line(this, "BullLine3_" + CurrentBar + "_" + s, false, s, Low[s], 0, Low[0], Brushes.DeepSkyBlue, DashStyleHelper.Solid, 3);
-            Draw.TextFixed(this, "oceancurrent",
-                PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
-                TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
-                Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+                Draw.TextFixed(this, "oceancurrent",
+                    PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
+                    TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
+                    Brushes.Transparent, Brushes.Transparent, 0);
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+            }
         }
 
         // Draw logic for Bear — keep your dynamic text lines at TOP-LEFT, then message
@@ -1440,29 +1442,32 @@ namespace NinjaTrader.NinjaScript.Indicators
                   Stochastics3.D[0] > 50 );
 
             if (bear_S1_14_35_A)
+            {
                 Draw.Line(this, "BearLine1_" + CurrentBar + "_" + s, false, s, High[s], 0, High[0], Brushes.Red,  DashStyleHelper.Solid, 3);
-            Draw.TextFixed(this, "oceancurrent",
-                PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
-                TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
-                Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+                Draw.TextFixed(this, "oceancurrent",
+                    PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
+                    TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
+                    Brushes.Transparent, Brushes.Transparent, 0);
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+            }
             if (bear_S1_28_35_B)
+            {
                 Draw.Line(this, "BearLine2_" + CurrentBar + "_" + s, false, s, High[s], 0, High[0], Brushes.Yellow, DashStyleHelper.Solid, 3);
-            Draw.TextFixed(this, "oceancurrent",
-                PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
-                TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
-                Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+                Draw.TextFixed(this, "oceancurrent",
+                    PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
+                    TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
+                    Brushes.Transparent, Brushes.Transparent, 0);
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+            }
             if (bear_S1_42_35_C)
+            {
                 Draw.Line(this, "BearLine3_" + CurrentBar + "_" + s, false, s, High[s], 0, High[0], Brushes.DeepPink, DashStyleHelper.Solid, 3);
-            Draw.TextFixed(this, "oceancurrent",
-                PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
-                TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
-				Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+                Draw.TextFixed(this, "oceancurrent",
+                    PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
+                    TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
+                    Brushes.Transparent, Brushes.Transparent, 0);
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+            }
         }
 
 		#region Exit Alert — helpers (ModeGate, etc.)
@@ -2160,9 +2165,8 @@ namespace NinjaTrader.NinjaScript.Indicators
 						if (c == i)
 						{
 							supFound = true;
-							// Equal to k. The zone is drawn from k bars ago, counted on the
-							// primary chart, although k indexes 1m bars.
-							int middle = (k + 1) - 1;
+							// The primary bar that holds the 1m bar k bars ago.
+							int middle = CurrentBar - BarsArray[0].GetBar(Times[1][k]);
 							Draw.Text(this, "Sup" + i + "_" + CurrentBar, "", middle, level - 5 * TickSize, Brushes.LimeGreen);
 							Draw.Rectangle(this, "SupZone" + i + "_" + CurrentBar,false, middle, level - 2 * TickSize, -32, level + 2 * TickSize, Brushes.DarkGreen, Brushes.Transparent, OW_RANGE_LOOK);
 							Draw.TextFixed(this, "MainAlert",  PadTop(4) + "01: Support Zone Detected \nExpect a Bounce or Buying Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepSkyBlue, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
@@ -2191,7 +2195,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 							if (c == i)
 							{
 								resFound = true;
-								int middle = (k + 1) - 1;
+								int middle = CurrentBar - BarsArray[0].GetBar(Times[1][k]);
 								Draw.Text(this, "Res" + i + "_" + CurrentBar,"", middle, level + 5 * TickSize, Brushes.Pink);
 								Draw.Rectangle(this, "ResZone" + i + "_" + CurrentBar, false, middle, level + 2 * TickSize, -32, level - 2 * TickSize, Brushes.DarkRed, Brushes.Transparent, OW_RANGE_LOOK);
 								Draw.TextFixed(this, "MainAlert", PadTop(4) + "01: Resistance Zone Detected \nExpect a Pullback or Selling Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepPink, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
@@ -2992,6 +2996,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 						false, 4, Close[0] +  Convert.ToInt32((-StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((-StopLoss))*TickSize,
 						Brushes.Red, DashStyleHelper.Dash, 2);
 		
+					prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 					return;
 		
 		
@@ -3058,6 +3063,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 							false, 4, Close[0] + Convert.ToInt32((StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((StopLoss))*TickSize,
 							Brushes.Red, DashStyleHelper.Dash, 2);
 		
+						prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 						return;
 					}
 					else
@@ -3090,6 +3096,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 							isWaitingBull = false;
                                                         isWaitingBear = false;
 							DoBullEntryActions();
+							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
 					}
@@ -3139,6 +3146,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 							false, 4, Close[0] +  Convert.ToInt32((-StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((-StopLoss))*TickSize,
 							Brushes.Red, DashStyleHelper.Dash, 2);
 		
+						prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 						return;
 					}
 		
@@ -3175,6 +3183,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 							isWaitingBear = false;
 							isWaitingBull = false;
 							DoBearEntryActions();
+							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
 					}
@@ -3223,6 +3232,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 							false, 4, Close[0] + Convert.ToInt32((StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((StopLoss))*TickSize,
 							Brushes.Red, DashStyleHelper.Dash, 2);
 		
+						prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 						return;
 					}
 		
@@ -3266,13 +3276,13 @@ namespace NinjaTrader.NinjaScript.Indicators
 				// mark the correct leg right away
 				if (armedBull && inWaitBull)
 				{
-					if (UseValAsEntry_Opt1_CanTradeOnly && momentumFlipBullPre)   bullLegA_MomentumValidated = true;
-					if (UseValAsEntry_Opt2_TrendStrengthOnly  && tsFlipBullPre)         bullLegB_TsValidated  = true;
+					if ((UseValAsEntry_Opt1_CanTradeOnly || UseValAsEntry_Opt3_Both_LastLegWins) && momentumFlipBullPre)   bullLegA_MomentumValidated = true;
+					if ((UseValAsEntry_Opt2_TrendStrengthOnly || UseValAsEntry_Opt3_Both_LastLegWins)  && tsFlipBullPre)         bullLegB_TsValidated  = true;
 
 					// Decide firing STRICTLY by the selected option
 					bool entryOkNowBull;
 					// Option 3 fires on whichever leg arrives second. The first leg is remembered
-					// in the *Validated flags, which are set only for the options enabled above.
+					// in the *Validated flags, which Option 3 sets for both legs.
 					if (UseValAsEntry_Opt3_Both_LastLegWins)
 					{
 						entryOkNowBull = (momentumFlipBullPre && bullLegB_TsValidated)
@@ -3305,8 +3315,8 @@ namespace NinjaTrader.NinjaScript.Indicators
 
 				if (armedBear && inWaitBear)
 				{
-					if (UseValAsEntry_Opt1_CanTradeOnly && momentumFlipBearPre)  bearLegA_MomentumValidated = true;
-					if (UseValAsEntry_Opt2_TrendStrengthOnly  && tsFlipBearPre)        bearLegB_TsValidated  = true;
+					if ((UseValAsEntry_Opt1_CanTradeOnly || UseValAsEntry_Opt3_Both_LastLegWins) && momentumFlipBearPre)  bearLegA_MomentumValidated = true;
+					if ((UseValAsEntry_Opt2_TrendStrengthOnly || UseValAsEntry_Opt3_Both_LastLegWins)  && tsFlipBearPre)        bearLegB_TsValidated  = true;
 
 					bool entryOkNowBear;
 					if (UseValAsEntry_Opt3_Both_LastLegWins)
@@ -3350,8 +3360,8 @@ namespace NinjaTrader.NinjaScript.Indicators
 					_lastExitShortBar = CurrentBar;
 				}
 			}
-			// Must stay the last step so the next bar sees this bar's gate. An earlier return on
-			// this bar leaves the older values in place.
+			// Must stay the last step so the next bar sees this bar's gate. Each earlier return on
+			// this bar does the same first.
 			prevCanLong  = canTradeLong;
 			prevCanShort = canTradeShort;
 			#endregion

@@ -616,8 +616,7 @@ else
 				bearScopeFlip = false;
 
 				// prevCanShort and prevCanLong hold the previous bar's gate, because they are
-				// updated only at the end of this method. An early return leaves them stale, so a
-				// flip can be reported late.
+				// updated only at the end of this method and before each early return.
 				if (CurrentBar > 1)
 				{
 					// A true flip to BULL happens when we flip from bearish state to bullish state
@@ -667,7 +666,8 @@ else
 				if	(SystemPerformance.AllTrades.TradesPerformance.Currency.CumProfit - GrossProfit > Daily_Max_Profit)
 					{ok_to_trade = false;}
 
-				if 	(SystemPerformance.AllTrades.TradesPerformance.Currency.CumProfit - GrossProfit == NetProfit)
+				// With no chart (the Strategy Analyzer) there is no chart text brush and no label.
+				if 	(ChartControl != null && SystemPerformance.AllTrades.TradesPerformance.Currency.CumProfit - GrossProfit == NetProfit)
 					{
 					Draw.TextFixed(this, "ScalpMasterSTR Fixed text_501", 
 						"P/L: $" + Convert.ToString(NetProfit),
@@ -757,10 +757,11 @@ else
 					if (pass)
 					{
 						// respect master filters (prevents firing against the trend when you turn filters on)
-						if (UseTSFilter ? LongFiltersOK() : canTradeLong)
+						if ((UseTSFilter ? LongFiltersOK() : canTradeLong) && validTradingHour)
 						{
 							s3BullFired   = true;
 							s3BullWaiting = false;
+							RequestBuyEntry(Close[0] + 0 * TickSize);
 							DoBullEntryActions();
 						}
 					}
@@ -782,10 +783,11 @@ else
 					}
 					if (pass)
 					{
-						if (UseTSFilter ? ShortFiltersOK() : canTradeShort)
+						if ((UseTSFilter ? ShortFiltersOK() : canTradeShort) && validTradingHour)
 						{
 							s3BearFired   = true;
 							s3BearWaiting = false;
+							RequestSellEntry(Close[0] + 0 * TickSize);
 							DoBearEntryActions();
 						}
 					}
@@ -874,9 +876,9 @@ else
 							Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_211441281509", SigBuyLmt, 0, Low[0]-14*TickSize, Brushes.Yellow);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22242441281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22092423421281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
-							// The early return skips the validation entry, the exits and the
-							// prev-state update for this bar. This can leave prevCanLong/Short one
-							// bar stale.
+							// The early return skips the validation entry and the exits for this
+							// bar, so the prev-state update is done here.
+							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
 						else
@@ -916,6 +918,7 @@ else
 							Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_2244235422291509", "SELL", 0, High[0]+14*TickSize, Brushes.Yellow);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2223424235422291509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_20924243235222491509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
 						else
@@ -937,12 +940,14 @@ else
 						if (EnableDotFlipS3 && !s3BullFiredThisArm && barssince <= EffectiveWaitBars())
 						{
 							if ((UseTSFilter ? LongFiltersOK() : canTradeLong) &&
-								S3_RedThenGreenDotNow())
+								S3_RedThenGreenDotNow() && validTradingHour)
 							{
 								s3BullFiredThisArm = true;
 								isWaitingBull = false;
 								isWaitingBear = false;
+								RequestBuyEntry(Close[0] + 0 * TickSize);
 								DoBullEntryActions();
+								prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 								return; // exit OnBarUpdate early
 							}
 						}
@@ -970,6 +975,7 @@ else
 							Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_211441281509", SigBuyLmt, 0, Low[0]-14*TickSize, Brushes.Yellow);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22242441281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22092423421281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
 						else if (barssince >= waitBars)
@@ -987,12 +993,14 @@ else
 						if (EnableDotFlipS3 && !s3BearFiredThisArm && barssince <= EffectiveWaitBars())
 						{
 							if ((UseTSFilter ? ShortFiltersOK() : canTradeShort) &&
-								S3_GreenThenRedDotNow())
+								S3_GreenThenRedDotNow() && validTradingHour)
 							{
 								s3BearFiredThisArm = true;
 								isWaitingBear = false;
 								isWaitingBull = false;
+								RequestSellEntry(Close[0] + 0 * TickSize);
 								DoBearEntryActions();
+								prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 								return;
 							}
 						}
@@ -1021,6 +1029,7 @@ else
 							Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_2244235422291509", "SELL", 0, High[0]+14*TickSize, Brushes.Yellow);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2223424235422291509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_20924243235222491509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
 						else if (barssince >= waitBars)
@@ -1054,8 +1063,8 @@ else
 				// 3) When a validation leg turns true, latch it by its own transition (bar-killer semantics)
 				if (isWaitBull && bullWithinWindow)
 				{
-					if ( UseValAsEntry_Opt1_CanTradeOnly   &&  bullWentTrue ) bullLegA_MomentumValidated = true;
-					if ( UseValAsEntry_Opt2_TrendStrengthOnly &&  bullWentTrue2 ) bullLegB_TsValidated       = true;
+					if ( (UseValAsEntry_Opt1_CanTradeOnly || UseValAsEntry_Opt3_Both_LastLegWins)   &&  bullWentTrue ) bullLegA_MomentumValidated = true;
+					if ( (UseValAsEntry_Opt2_TrendStrengthOnly || UseValAsEntry_Opt3_Both_LastLegWins) &&  bullWentTrue2 ) bullLegB_TsValidated       = true;
 				
 					// In "both" mode the entry fires on the bar where the second leg turns true,
 					// provided the other leg latched earlier in the same arm. The two legs on the
@@ -1081,8 +1090,8 @@ else
 
 				if (isWaitBear && bearWithinWindow)
 				{
-					if (UseValAsEntry_Opt1_CanTradeOnly      && bearWentTrue ) bearLegA_MomentumValidated = true;
-					if (UseValAsEntry_Opt2_TrendStrengthOnly        && bearWentTrue2) bearLegB_TsValidated       = true;
+					if ((UseValAsEntry_Opt1_CanTradeOnly || UseValAsEntry_Opt3_Both_LastLegWins)      && bearWentTrue ) bearLegA_MomentumValidated = true;
+					if ((UseValAsEntry_Opt2_TrendStrengthOnly || UseValAsEntry_Opt3_Both_LastLegWins)        && bearWentTrue2) bearLegB_TsValidated       = true;
 				
 					bool validationFlagS =
 						(UseValAsEntry_Opt3_Both_LastLegWins &&
@@ -1148,8 +1157,8 @@ else
 				#region Keep Prev States for next bar
 				// Keep previous canTrade states for flip detection next bar (used for scope)
 				prevCanLong  = canTradeLong;
-				// The canTrade state is carried into the next bar for transition detection. This
-				// is reached only when no earlier return happened on this bar.
+				// The canTrade state is carried into the next bar for transition detection. Each
+				// earlier return on this bar does the same first.
 				prevCanShort = canTradeShort;
 				#endregion
 		}
@@ -1719,21 +1728,21 @@ else
 									 && Stochastics300_3.D[0]<50 ;
 				if (bullCondition11)
 				{
-					// The start point is the 300 series low at that offset, and the end is the
-					// primary Low[0]. The two series' bar spacing differs.
-					Draw.Line(this,"BullLine11_" + CurrentBar + "_" + start, false, start, Lows[2][start], 0, Low[0],  Brushes.Green, DashStyleHelper.Dash , 3);	
+					// The start point is the 300 series low at that offset, placed at that 300 bar's
+					// time, and the end is the primary Low[0].
+					Draw.Line(this,"BullLine11_" + CurrentBar + "_" + start, false, Times[2][start], Lows[2][start], Time[0], Low[0],  Brushes.Green, DashStyleHelper.Dash , 3);	
 					Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
 					PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
 				if (bullCondition22)
 				{
-					Draw.Line(this,"BullLine22_" + CurrentBar + "_" + start, false, start, Lows[2][start], 0, Low[0],  Brushes.Blue, DashStyleHelper.Dash , 3);	
+					Draw.Line(this,"BullLine22_" + CurrentBar + "_" + start, false, Times[2][start], Lows[2][start], Time[0], Low[0],  Brushes.Blue, DashStyleHelper.Dash , 3);	
 					Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
 					PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
 				if (bullCondition33)
 				{
-					Draw.Line(this,"BullLine33_" + CurrentBar + "_" + start, false, start, Lows[2][start], 0, Low[0],  Brushes.DeepSkyBlue, DashStyleHelper.Dash , 3);	
+					Draw.Line(this,"BullLine33_" + CurrentBar + "_" + start, false, Times[2][start], Lows[2][start], Time[0], Low[0],  Brushes.DeepSkyBlue, DashStyleHelper.Dash , 3);	
 					Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
 					PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
@@ -1766,19 +1775,19 @@ else
 									 && Stochastics300_3.D[0]>50;
 					if (bearCondition11)
 					{  
-						Draw.Line(this,"BearLine11_" + CurrentBar + "_" + start, false, start, Highs[2][start], 0, High[0],  Brushes.Red, DashStyleHelper.Dash , 3);	
+						Draw.Line(this,"BearLine11_" + CurrentBar + "_" + start, false, Times[2][start], Highs[2][start], Time[0], High[0],  Brushes.Red, DashStyleHelper.Dash , 3);	
 						Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
 						PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 					}
 					if (bearCondition22)
 					{
-						Draw.Line(this,"BearLine22_" + CurrentBar + "_" + start, false, start, Highs[2][start], 0, High[0],  Brushes.Yellow, DashStyleHelper.Dash , 3);	
+						Draw.Line(this,"BearLine22_" + CurrentBar + "_" + start, false, Times[2][start], Highs[2][start], Time[0], High[0],  Brushes.Yellow, DashStyleHelper.Dash , 3);	
 						Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
 						PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 					}
 					if (bearCondition33)
 					{
-						Draw.Line(this,"BearLine33_" + CurrentBar + "_" + start, false, start, Highs[2][start], 0, High[0],  Brushes.DeepPink, DashStyleHelper.Dash , 3);	
+						Draw.Line(this,"BearLine33_" + CurrentBar + "_" + start, false, Times[2][start], Highs[2][start], Time[0], High[0],  Brushes.DeepPink, DashStyleHelper.Dash , 3);	
 						Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
 						PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 					}
@@ -2071,28 +2080,21 @@ else
 				if (bullCondition1)
 				{
 				    Draw.Line(this,"BullLine1_" + CurrentBar + "_" + start, false, start, Low[start], 0, Low[0],  Brushes.Green, DashStyleHelper.Solid , 3);	
+				    Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
+				    PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
-				// This label and sound run on every call, whatever the condition. Only the line
-				// depends on the condition.
-				Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
-				
-
-				PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				if (bullCondition2)
 				{
 				    Draw.Line(this,"BullLine2_" + CurrentBar + "_" + start, false, start, Low[start], 0, Low[0],  Brushes.Blue, DashStyleHelper.Solid , 3);	
-					
+				    Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
+				    PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
-				Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
-				
-				PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				if (bullCondition3)
 				{
 				    Draw.Line(this,"BullLine3_" + CurrentBar + "_" + start, false, start, Low[start], 0, Low[0],  Brushes.DeepSkyBlue, DashStyleHelper.Solid , 3);	
-					
+				    Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
+				    PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
-				Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Lime,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
-				PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 			}
 			//End=========================================				
 			//Bear Start=========================================
@@ -2124,23 +2126,21 @@ else
 				if (bearCondition1)
 				{
 				    Draw.Line(this,"BearLine1_" + CurrentBar + "_" + start, false, start, High[start], 0, High[0],  Brushes.Red, DashStyleHelper.Solid , 3	);
+				    Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
+				    PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
-				Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
-				
-				PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				if (bearCondition2)
 				{
 				    Draw.Line(this,"BearLine2_" + CurrentBar + "_" + start, false, start, High[start], 0, High[0],  Brushes.Yellow, DashStyleHelper.Solid , 3);	
+				    Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
+				    PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
-				Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
-				
-				PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				if (bearCondition3)
 				{
 				   Draw.Line(this,"BearLine3_" + CurrentBar + "_" + start, false, start, High[start], 0, High[0],  Brushes.DeepPink, DashStyleHelper.Solid , 3);	
+				    Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
+				    PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 				}
-				Draw.TextFixed(this,"oceancurrent",PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",TextPosition.TopLeft, Brushes.Yellow,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
-				PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 			}
 			#endregion	
 			#endregion
@@ -2647,8 +2647,8 @@ else
         }
         private void UpdateSwings()
         {
-            if (IsPivotHigh(OW_PIV_LEN)) { _swingHigh = High[OW_PIV_LEN]; _swingHighBar = CurrentBar - OW_PIV_LEN; }
-            if (IsPivotLow(OW_PIV_LEN))  { _swingLow  = Low [OW_PIV_LEN]; _swingLowBar  = CurrentBar - OW_PIV_LEN; }
+            if (IsPivotHigh(OW_PIV_LEN)) { _swingHigh = lastSwingHigh = High[OW_PIV_LEN]; _swingHighBar = CurrentBar - OW_PIV_LEN; }
+            if (IsPivotLow(OW_PIV_LEN))  { _swingLow  = lastSwingLow  = Low [OW_PIV_LEN]; _swingLowBar  = CurrentBar - OW_PIV_LEN; }
         }
         #region Trend Channel Filters
         private bool CleanTape()
@@ -2796,8 +2796,8 @@ else
 		                {
 		                    supportFound = true;
 		
-		                    // Draw the support label exactly at that i‑bar
-		                    int labelBarIndex = i;
+		                    // Draw the support label at the primary bar that holds that 1m bar
+		                    int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
 		                    Draw.Text(this, $"Sup{p}_{CurrentBar}", "", labelBarIndex, levelLow - 5 * TickSize, Brushes.LimeGreen);
 		                    Draw.Rectangle(this, $"SupZone{p}_{CurrentBar}",false,labelBarIndex,levelLow-2*TickSize,-32,levelLow+2*TickSize,Brushes.DarkGreen,Brushes.Transparent,OW_RANGE_LOOK);				
 							Draw.TextFixed(this,"MainAlert",PadTop(4) + "01: Support Zone Detected \nExpect a Bounce or Buying Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepSkyBlue,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
@@ -2828,8 +2828,8 @@ else
 		                    {
 		                        resistanceFound = true;
 		
-		                        // Draw the resistance label exactly at that i‑bar
-		                        int labelBarIndex = i;
+		                        // Draw the resistance label at the primary bar that holds that 1m bar
+		                        int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
 		                        Draw.Text(this, $"Res{p}_{CurrentBar}", "", labelBarIndex, levelHigh + 5 * TickSize, Brushes.Pink);
 		                        Draw.Rectangle(this, $"ResZone{p}_{CurrentBar}",false,labelBarIndex,levelHigh+2*TickSize,-32,levelHigh-2*TickSize,Brushes.DarkRed,Brushes.Transparent,OW_RANGE_LOOK);
 								Draw.TextFixed(this,"MainAlert",PadTop(4) + "01: Resistance Zone Detected \nExpect a Pullback or Selling Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepPink,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
@@ -3093,6 +3093,8 @@ else
 				// A second request is ignored while a buy is working or any position is open, so
 				// at most one entry is live per side.
 				if (buyOrder != null && buyOrder.OrderState == OrderState.Working) return;
+				// With UseLimitPullbackEntry the limit rests at the pullback price that the chart labels.
+				if (UseLimitPullbackEntry) limitPrice = Rt(LongLimitPrice());
 
 				lastRequestedBuyPrice = limitPrice;
 				buyBarsWorking = 0;
@@ -3104,6 +3106,7 @@ else
 			{
 				if (Position.MarketPosition != MarketPosition.Flat) return;
 				if (sellOrder != null && sellOrder.OrderState == OrderState.Working) return;
+				if (UseLimitPullbackEntry) limitPrice = Rt(ShortLimitPrice());
 
 				lastRequestedSellPrice = limitPrice;
 				sellBarsWorking = 0;

@@ -553,9 +553,10 @@ namespace NinjaTrader.NinjaScript.Strategies
         private void UpdateSwings()
         {
             // A confirmed pivot replaces the swing level at once. The level also moves on a trend
-            // flip (UpdateAutoTrendGate), so there are two writers.
-            if (IsPivotHigh(1)) { _swingHigh = High[1]; _swingHighBar = CurrentBar - 1; }
-            if (IsPivotLow(1)) { _swingLow = Low[1]; _swingLowBar = CurrentBar - 1; }
+            // flip (UpdateAutoTrendGate), so there are two writers. The wave trend reads the
+            // pivots alone, as lastSwingHigh and lastSwingLow.
+            if (IsPivotHigh(1)) { _swingHigh = lastSwingHigh = High[1]; _swingHighBar = CurrentBar - 1; }
+            if (IsPivotLow(1)) { _swingLow = lastSwingLow = Low[1]; _swingLowBar = CurrentBar - 1; }
         }
 
         private bool CleanTape()
@@ -931,11 +932,10 @@ namespace NinjaTrader.NinjaScript.Strategies
             if (B1)
             {
 
-                // Lows[2][s] is the low of the 300-volume series s bars back, but the bars-ago
-                // anchor s is placed on the primary chart. On different bar sizes the two ends
-                // refer to different times.
+                // Lows[2][s] is the low of the 300-volume series s bars back, anchored at that
+                // bar's time, so it lands right on a primary chart of any bar size.
                 Draw.Line(this,  $"BullLine11_{CurrentBar}_{s}",
-                        false, s, Lows[2][s], 0, Low[0], Brushes.Green,   DashStyleHelper.DashDot, 3);
+                        false, Times[2][s], Lows[2][s], Time[0], Low[0], Brushes.Green,   DashStyleHelper.DashDot, 3);
 
                 Draw.TextFixed(
                         this, "oceancurrent",
@@ -950,7 +950,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
 
                 Draw.Line(this, $"BullLine22_{CurrentBar}_{s}",
-                        false, s, Lows[2][s], 0, Low[0], Brushes.Blue, DashStyleHelper.DashDot, 3);
+                        false, Times[2][s], Lows[2][s], Time[0], Low[0], Brushes.Blue, DashStyleHelper.DashDot, 3);
 
                 Draw.TextFixed(
                         this, "oceancurrent",
@@ -967,7 +967,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
 
                 Draw.Line(this, $"BullLine33_{CurrentBar}_{s}",
-                        false, s, Lows[2][s], 0, Low[0], Brushes.DeepSkyBlue, DashStyleHelper.DashDot, 3);
+                        false, Times[2][s], Lows[2][s], Time[0], Low[0], Brushes.DeepSkyBlue, DashStyleHelper.DashDot, 3);
 
                 Draw.TextFixed(
                         this, "oceancurrent",
@@ -1010,7 +1010,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
 
                 Draw.Line(this, $"BearLine11_{CurrentBar}_{s}",
-                        false, s, Highs[2][s], 0, High[0], Brushes.Red, DashStyleHelper.DashDot, 3);
+                        false, Times[2][s], Highs[2][s], Time[0], High[0], Brushes.Red, DashStyleHelper.DashDot, 3);
 
                 Draw.TextFixed(
                         this, "oceancurrent",
@@ -1026,7 +1026,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
 
                 Draw.Line(this, $"BearLine22_{CurrentBar}_{s}",
-                        false, s, Highs[2][s], 0, High[0], Brushes.Yellow, DashStyleHelper.DashDot, 3);
+                        false, Times[2][s], Highs[2][s], Time[0], High[0], Brushes.Yellow, DashStyleHelper.DashDot, 3);
 
                 Draw.TextFixed(
                         this, "oceancurrent",
@@ -1042,7 +1042,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
 
                 Draw.Line(this, $"BearLine33_{CurrentBar}_{s}",
-                         false, s, Highs[2][s], 0, High[0], Brushes.DeepPink, DashStyleHelper.DashDot, 3);
+                         false, Times[2][s], Highs[2][s], Time[0], High[0], Brushes.DeepPink, DashStyleHelper.DashDot, 3);
 
                 Draw.TextFixed(
                         this, "oceancurrent",
@@ -1326,45 +1326,43 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
                 Draw.Line(this, $"BullLine1_{CurrentBar}_{s}",
                       false, s, Low[s], 0, Low[0], Brushes.Green, DashStyleHelper.Dash, 3);
+
+                Draw.TextFixed(
+                            this, "oceancurrent",
+                             PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
+                            NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
+                            Brushes.Transparent, Brushes.Transparent, 0);
+
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
-
-            // This prompt and sound run whether or not B1 fired. Any call with a valid lag plays
-            // the sound three times in this method.
-            Draw.TextFixed(
-                        this, "oceancurrent",
-                         PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
-                        NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
-                        Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 
             if (B2)
             {
                 Draw.Line(this, $"BullLine2_{CurrentBar}_{s}",
                       false, s, Low[s], 0, Low[0], Brushes.Blue, DashStyleHelper.Dash, 3);
+
+                Draw.TextFixed(
+                            this, "oceancurrent",
+                             PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
+                            NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
+                            Brushes.Transparent, Brushes.Transparent, 0);
+
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
-
-            Draw.TextFixed(
-                        this, "oceancurrent",
-                         PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
-                        NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
-                        Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 
             if (B3)
             {
                 Draw.Line(this, $"BullLine3_{CurrentBar}_{s}",
                       false, s, Low[s], 0, Low[0], Brushes.DeepSkyBlue, DashStyleHelper.Dash, 3);
+
+                Draw.TextFixed(
+                            this, "oceancurrent",
+                             PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
+                            NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
+                            Brushes.Transparent, Brushes.Transparent, 0);
+
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
-
-            Draw.TextFixed(
-                        this, "oceancurrent",
-                         PadTop(8) + "02: Buyers Gaining Ground\nMay Take Control\n",
-                        NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Lime, new SimpleFont("Arial", UiFontSize),
-                        Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
         }
 
         private void DrawBearDivLinesAt(int s)
@@ -1397,42 +1395,43 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
                 Draw.Line(this, $"BearLine1_{CurrentBar}_{s}",
                       false, s, High[s], 0, High[0], Brushes.Red, DashStyleHelper.Dash, 3);
+
+                Draw.TextFixed(
+                            this, "oceancurrent",
+                             PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
+                            NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
+                            Brushes.Transparent, Brushes.Transparent, 0);
+
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
-
-            Draw.TextFixed(
-                        this, "oceancurrent",
-                         PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
-                        NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
-                        Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 
             if (S2)
             {
                 Draw.Line(this, $"BearLine2_{CurrentBar}_{s}",
                       false, s, High[s], 0, High[0], Brushes.Yellow, DashStyleHelper.Dash, 3);
+
+                Draw.TextFixed(
+                            this, "oceancurrent",
+                             PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
+                            NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
+                            Brushes.Transparent, Brushes.Transparent, 0);
+
+                PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
-
-            Draw.TextFixed(
-                        this, "oceancurrent",
-                         PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
-                        NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
-                        Brushes.Transparent, Brushes.Transparent, 0);
-
-            PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 
             if (S3)
             {
                 Draw.Line(this, $"BearLine3_{CurrentBar}_{s}",
                       false, s, High[s], 0, High[0], Brushes.DeepPink, DashStyleHelper.Dash, 3);
-            }
 
-            Draw.TextFixed(
-                        this, "oceancurrent",
-                         PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
-                        NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
-                        Brushes.Transparent, Brushes.Transparent, 0);
+                Draw.TextFixed(
+                            this, "oceancurrent",
+                             PadTop(8) + "02: Sellers Gaining Ground\nMay Take Control\n",
+                            NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, Brushes.Yellow, new SimpleFont("Arial", UiFontSize),
+                            Brushes.Transparent, Brushes.Transparent, 0);
+
                 PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
+            }
         }
         #endregion
 
@@ -1877,6 +1876,10 @@ namespace NinjaTrader.NinjaScript.Strategies
                 return;
             if (buyOrder != null && buyOrder.OrderState == OrderState.Working)
                 return;
+            // With UseLimitPullbackEntry the limit rests at the pullback price that the chart
+            // labels.
+            if (UseLimitPullbackEntry)
+                limitPrice = Rt(LongLimitPrice());
 
             lastRequestedBuyPrice = limitPrice;
             buyBarsWorking = 0;
@@ -1891,6 +1894,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                 return;
             if (sellOrder != null && sellOrder.OrderState == OrderState.Working)
                 return;
+            if (UseLimitPullbackEntry)
+                limitPrice = Rt(ShortLimitPrice());
 
             lastRequestedSellPrice = limitPrice;
             sellBarsWorking = 0;
@@ -2457,12 +2462,13 @@ namespace NinjaTrader.NinjaScript.Strategies
                         // With the trend-strength filter on, LongFiltersOK also requires
                         // canTradeLong, so both conditions gate the entry. With the filter off,
                         // only canTradeLong decides.
-                        if (flipSeen && (UseTSFilter ? LongFiltersOK() : canTradeLong))
+                        if (flipSeen && (UseTSFilter ? LongFiltersOK() : canTradeLong) && inSession)
                         {
                             s3BullFired = true;
                             s3BullWaiting = false;
-                            // The S3 path only draws and sounds, and sets no isWaiting flags. The
-                            // breakout path below can still confirm the same divergence.
+                            // The S3 path requests the entry and draws it, and sets no isWaiting
+                            // flags. The breakout path below can still confirm the same divergence.
+                            RequestBuyEntry(Close[0] + 0 * TickSize);
                             DoBullEntryActions();
                         }
                     }
@@ -2481,10 +2487,11 @@ namespace NinjaTrader.NinjaScript.Strategies
                         {
                             if (S3_BearFlipWithGap(gap)) { flipSeen = true; break; }
                         }
-                        if (flipSeen && (UseTSFilter ? ShortFiltersOK() : canTradeShort))
+                        if (flipSeen && (UseTSFilter ? ShortFiltersOK() : canTradeShort) && inSession)
                         {
                             s3BearFired = true;
                             s3BearWaiting = false;
+                            RequestSellEntry(Close[0] + 0 * TickSize);
                             DoBearEntryActions();
                         }
                     }
@@ -2569,10 +2576,10 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", SigBuyLmt, 0, Low[0] - 14 * TickSize, Brushes.Yellow);
                         Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
                         Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
-                        // This return ends OnBarUpdate early. The validation-as-entry block, the
-                        // exit alerts and the prevCanLong/prevCanShort update at the bottom do not
-                        // run on this bar, so the previous-state flags keep the value from an
-                        // earlier bar.
+                        // This return ends OnBarUpdate early. The validation-as-entry block and the
+                        // exit alerts do not run on this bar, so the prevCanLong/prevCanShort
+                        // update at the bottom is done here.
+                        prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                         return;
                     }
 
@@ -2613,6 +2620,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Draw.Text(this, $"{CurrentBars[0]} Text_2244235422291509", "SELL", 0, High[0] + 14 * TickSize, Brushes.Yellow);
                         Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
                         Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+                        prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                         return;
                     }
 
@@ -2631,12 +2639,14 @@ namespace NinjaTrader.NinjaScript.Strategies
                     // arm clears, so it fires at most once per arm.
                     if (EnableDotFlipS3 && !s3BullFiredThisArm && barsSinceDiv <= EffectiveWaitBars())
                     {
-                        if ((UseTSFilter ? LongFiltersOK() : canTradeLong) && S3_RedThenGreenDotNow())
+                        if ((UseTSFilter ? LongFiltersOK() : canTradeLong) && S3_RedThenGreenDotNow() && inSession)
                         {
                             s3BullFiredThisArm = true;
                             isWaitingBull = false;
                             isWaitingBear = false;
+                            RequestBuyEntry(Close[0] + 0 * TickSize);
                             DoBullEntryActions();
+                            prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                             return;
                         }
                     }
@@ -2665,6 +2675,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", SigBuyLmt, 0, Low[0] - 14 * TickSize, Brushes.Yellow);
                         Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
                         Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+                        prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                         return;
                     }
 
@@ -2685,12 +2696,14 @@ namespace NinjaTrader.NinjaScript.Strategies
                     int barsSinceDiv = CurrentBar - lastBearDivBar;
                     if (EnableDotFlipS3 && !s3BearFiredThisArm && barsSinceDiv <= EffectiveWaitBars())
                     {
-                        if ((UseTSFilter ? ShortFiltersOK() : canTradeShort) && S3_GreenThenRedDotNow())
+                        if ((UseTSFilter ? ShortFiltersOK() : canTradeShort) && S3_GreenThenRedDotNow() && inSession)
                         {
                             s3BearFiredThisArm = true;
                             isWaitingBear = false;
                             isWaitingBull = false;
+                            RequestSellEntry(Close[0] + 0 * TickSize);
                             DoBearEntryActions();
+                            prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                             return;
                         }
                     }
@@ -2717,6 +2730,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Draw.Text(this, $"{CurrentBars[0]} Text_2244235422291509", "SELL", 0, High[0] + 14 * TickSize, Brushes.Yellow);
                         Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
                         Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+                        prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                         return;
                     }
 
@@ -2747,13 +2761,12 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                 if (bullWaiting && bullInWindow)
                 {
-                    if (UseValAsEntry_Opt1_CanTradeOnly && momFlipLong) bullLegA_MomentumValidated = true;
-                    if (UseValAsEntry_Opt2_TrendStrengthOnly && tsCrossLong) bullLegB_TsValidated = true;
+                    if ((UseValAsEntry_Opt1_CanTradeOnly || UseValAsEntry_Opt3_Both_LastLegWins) && momFlipLong) bullLegA_MomentumValidated = true;
+                    if ((UseValAsEntry_Opt2_TrendStrengthOnly || UseValAsEntry_Opt3_Both_LastLegWins) && tsCrossLong) bullLegB_TsValidated = true;
 
                     bool fireLong;
                     // Option 3 fires on whichever leg arrives second, using the leg stored from an
-                    // earlier bar. A leg and its partner on the same bar do not fire unless the
-                    // partner was already stored.
+                    // earlier bar. Both legs on the same bar also fire.
                     if (UseValAsEntry_Opt3_Both_LastLegWins)
                         fireLong = (momFlipLong && bullLegB_TsValidated) || (tsCrossLong && bullLegA_MomentumValidated);
                     else
@@ -2771,8 +2784,8 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                 if (isWaitingBear && bearInWindow)
                 {
-                    if (UseValAsEntry_Opt1_CanTradeOnly && momFlipShort) bearLegA_MomentumValidated = true;
-                    if (UseValAsEntry_Opt2_TrendStrengthOnly && tsCrossShort) bearLegB_TsValidated = true;
+                    if ((UseValAsEntry_Opt1_CanTradeOnly || UseValAsEntry_Opt3_Both_LastLegWins) && momFlipShort) bearLegA_MomentumValidated = true;
+                    if ((UseValAsEntry_Opt2_TrendStrengthOnly || UseValAsEntry_Opt3_Both_LastLegWins) && tsCrossShort) bearLegB_TsValidated = true;
 
                     bool fireShort;
                     if (UseValAsEntry_Opt3_Both_LastLegWins)
@@ -3259,7 +3272,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                         if (validCount == targetCount)
                         {
                             zonesCreated = true;
-                            int dotBar = i;
+                            int dotBar = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
                             Draw.Text(this, $"Sup{targetCount}_{CurrentBar}", "", dotBar, keyLevel - 5 * tickSize, Brushes.LimeGreen);
                             Draw.Rectangle(this, $"SupZone{targetCount}_{CurrentBar}", false, dotBar, keyLevel - 2 * tickSize, -32, keyLevel + 2 * tickSize, Brushes.DarkGreen, Brushes.Transparent, OW_RANGE_LOOK);
 
@@ -3293,7 +3306,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                             if (validCount == targetCount)
                             {
                                 zonesCreated = true;
-                                int dotBar = i;
+                                int dotBar = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
                                 Draw.Text(this, $"Res{targetCount}_{CurrentBar}", "", dotBar, keyLevel + 5 * tickSize, Brushes.Pink);
                                 Draw.Rectangle(this, $"ResZone{targetCount}_{CurrentBar}", false, dotBar, keyLevel + 2 * tickSize, -32, keyLevel - 2 * tickSize, Brushes.DarkRed, Brushes.Transparent, OW_RANGE_LOOK);
 
