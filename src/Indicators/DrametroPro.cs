@@ -525,7 +525,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				int score = 0;
 				if (chop < 45)  score += 2; else if (chop > 65) score -= 2;
 
-				double avgVol = SMA(StdDev(Closes[bip], vwapPeriod), OW_RANGE_LOOK)[0];
+				double avgVol = SMA(StdDev(Closes[bip], vwapPeriod), 20)[0];
 				if (volatility > 1.15 * avgVol)               score += 1;
 
 				if      (slope14 > 0.02)  score += 2;
@@ -617,7 +617,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 		{
 			TradingMode mode = (SelectedMode == TradingMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
 
-			const int presetTrack   = OW_RANGE_LOOK;  // allow earliest divergence wave to begin
+			const int presetTrack   = 20;  // allow earliest divergence wave to begin
 			const int presetSport   = 15; // never earliest; still scalp friendly
 			const int presetComfort = 10; // never earliest; intraday default
 			const int presetEco     = 4;  // never earliest; low-noise regimes
@@ -653,10 +653,10 @@ namespace NinjaTrader.NinjaScript.Indicators
 			// Other charts: keep the original clean values
 			switch (mode)
 			{
-				case TradingMode.Track:   return OW_RANGE_LOOK;
+				case TradingMode.Track:   return presetTrack;
 				case TradingMode.Sport:   return presetSport;
 				case TradingMode.Comfort: return presetComfort;
-				case TradingMode.Eco:     return 4;
+				case TradingMode.Eco:     return presetEco;
 				default:                  return presetComfort;
 			}
 		}
@@ -674,7 +674,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			const int lbTrack   = 50;   // swing context
 			const int lbSport   = 40;   // scalp context
 			const int lbComfort = 30;   // intraday baseline
-			const int lbEco     = OW_RANGE_LOOK;   // ultra-low-vol: cleaner signals, faster resolution
+			const int lbEco     = 20;   // ultra-low-vol: cleaner signals, faster resolution
 
 			// --- scale ONLY when on a VOLUME chart
 			bool   isVolume = false;
@@ -692,7 +692,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			{
 				double scale = Math.Sqrt(300.0 / Pcur);  // sqrt(G/P)
 				// keep your minimum structural sanity
-				int scaled(int v) { return Math.Max(OW_RANGE_LOOK-8, (int)Math.Round(v * scale)); } // "12" floor
+				int scaled(int v) { return Math.Max(12, (int)Math.Round(v * scale)); }
 
 				switch (mode)
 				{
@@ -2168,7 +2168,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 							// The primary bar that holds the 1m bar k bars ago.
 							int middle = CurrentBar - BarsArray[0].GetBar(Times[1][k]);
 							Draw.Text(this, "Sup" + i + "_" + CurrentBar, "", middle, level - 5 * TickSize, Brushes.LimeGreen);
-							Draw.Rectangle(this, "SupZone" + i + "_" + CurrentBar,false, middle, level - 2 * TickSize, -32, level + 2 * TickSize, Brushes.DarkGreen, Brushes.Transparent, OW_RANGE_LOOK);
+							Draw.Rectangle(this, "SupZone" + i + "_" + CurrentBar,false, middle, level - 2 * TickSize, -32, level + 2 * TickSize, Brushes.DarkGreen, Brushes.Transparent, 20);
 							Draw.TextFixed(this, "MainAlert",  PadTop(4) + "01: Support Zone Detected \nExpect a Bounce or Buying Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepSkyBlue, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
 							break;
 						}
@@ -2197,7 +2197,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 								resFound = true;
 								int middle = CurrentBar - BarsArray[0].GetBar(Times[1][k]);
 								Draw.Text(this, "Res" + i + "_" + CurrentBar,"", middle, level + 5 * TickSize, Brushes.Pink);
-								Draw.Rectangle(this, "ResZone" + i + "_" + CurrentBar, false, middle, level + 2 * TickSize, -32, level - 2 * TickSize, Brushes.DarkRed, Brushes.Transparent, OW_RANGE_LOOK);
+								Draw.Rectangle(this, "ResZone" + i + "_" + CurrentBar, false, middle, level + 2 * TickSize, -32, level - 2 * TickSize, Brushes.DarkRed, Brushes.Transparent, 20);
 								Draw.TextFixed(this, "MainAlert", PadTop(4) + "01: Resistance Zone Detected \nExpect a Pullback or Selling Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepPink, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
 								break;
 							}

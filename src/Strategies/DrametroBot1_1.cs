@@ -572,7 +572,7 @@ else
 				_bullPct=bullPct; _bearPct=bearPct;_prevBullPct=prevBull; _prevBearPct=prevBear;
 			
 			#region New Trend Strength Draw
-			int cells = OW_RANGE_LOOK;
+			int cells = 20;
 			Func<int,string> bar = (pct) => {
 				// Example: 80% fills round(0.8*20) = 16 of the 20 cells.
 				int fill = (int)Math.Round((pct/100.0) * cells);
@@ -1266,7 +1266,7 @@ else
 				else if (chopPct > 65.0) s -= 2;
 
 				// volatility weight (compare to its own 20-period MA of StdDev)
-				double volMA = SMA(StdDev(Closes[bip], 34), OW_RANGE_LOOK)[0];
+				double volMA = SMA(StdDev(Closes[bip], 34), 20)[0];
 				// This needs 34+20 bars of the StdDev series for a full average. Earlier than
 				// that, the SMA covers fewer values.
 				if (volatility > 1.15 * volMA) s += 1;
@@ -2633,14 +2633,14 @@ else
 		 // ===================== Auto-Trend gates & helpers =====================
         
         // Fractal swings (len=1 => typical 3-bar fractals)
-        private bool IsPivotHigh(int len = 1)
+        private bool IsPivotHigh(int len = OW_PIV_LEN)
         {
             if (CurrentBar < (len + 2)) return false;
             // With len 1 this is a 3-bar fractal checked one bar back, so a pivot is confirmed one
             // bar late.
             return High[len] > High[len - 1] && High[len] > High[len + 1];
         }
-        private bool IsPivotLow(int len = 1)
+        private bool IsPivotLow(int len = OW_PIV_LEN)
         {
             if (CurrentBar < (len + 2)) return false;
             return Low[len] < Low[len - 1] && Low[len] < Low[len + 1];
@@ -2799,7 +2799,7 @@ else
 		                    // Draw the support label at the primary bar that holds that 1m bar
 		                    int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
 		                    Draw.Text(this, $"Sup{p}_{CurrentBar}", "", labelBarIndex, levelLow - 5 * TickSize, Brushes.LimeGreen);
-		                    Draw.Rectangle(this, $"SupZone{p}_{CurrentBar}",false,labelBarIndex,levelLow-2*TickSize,-32,levelLow+2*TickSize,Brushes.DarkGreen,Brushes.Transparent,OW_RANGE_LOOK);				
+		                    Draw.Rectangle(this, $"SupZone{p}_{CurrentBar}",false,labelBarIndex,levelLow-2*TickSize,-32,levelLow+2*TickSize,Brushes.DarkGreen,Brushes.Transparent,20);				
 							Draw.TextFixed(this,"MainAlert",PadTop(4) + "01: Support Zone Detected \nExpect a Bounce or Buying Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepSkyBlue,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
 		
 		                    break; // Exit support period loop
@@ -2831,7 +2831,7 @@ else
 		                        // Draw the resistance label at the primary bar that holds that 1m bar
 		                        int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
 		                        Draw.Text(this, $"Res{p}_{CurrentBar}", "", labelBarIndex, levelHigh + 5 * TickSize, Brushes.Pink);
-		                        Draw.Rectangle(this, $"ResZone{p}_{CurrentBar}",false,labelBarIndex,levelHigh+2*TickSize,-32,levelHigh-2*TickSize,Brushes.DarkRed,Brushes.Transparent,OW_RANGE_LOOK);
+		                        Draw.Rectangle(this, $"ResZone{p}_{CurrentBar}",false,labelBarIndex,levelHigh+2*TickSize,-32,levelHigh-2*TickSize,Brushes.DarkRed,Brushes.Transparent,20);
 								Draw.TextFixed(this,"MainAlert",PadTop(4) + "01: Resistance Zone Detected \nExpect a Pullback or Selling Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepPink,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
                                 
 		                        break; // Exit resistance period loop

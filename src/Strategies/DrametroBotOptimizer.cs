@@ -538,13 +538,13 @@ namespace NinjaTrader.NinjaScript.Strategies
         /// A one-bar pivot: the high one bar ago is strictly above both neighbours. Equal highs do
         /// not form a pivot. At least len+2 bars must exist so High[len+1] can be read.
         /// </summary>
-        private bool IsPivotHigh(int len = 1)
+        private bool IsPivotHigh(int len = OW_PIV_LEN)
         {
             if (CurrentBar < len + 2) return false;
             return High[len] > High[len - 1] && High[len] > High[len + 1];
         }
 
-        private bool IsPivotLow(int len = 1)
+        private bool IsPivotLow(int len = OW_PIV_LEN)
         {
             if (CurrentBar < len + 2) return false;
             return Low[len] < Low[len - 1] && Low[len] < Low[len + 1];
@@ -555,15 +555,15 @@ namespace NinjaTrader.NinjaScript.Strategies
             // A confirmed pivot replaces the swing level at once. The level also moves on a trend
             // flip (UpdateAutoTrendGate), so there are two writers. The wave trend reads the
             // pivots alone, as lastSwingHigh and lastSwingLow.
-            if (IsPivotHigh(1)) { _swingHigh = lastSwingHigh = High[1]; _swingHighBar = CurrentBar - 1; }
-            if (IsPivotLow(1)) { _swingLow = lastSwingLow = Low[1]; _swingLowBar = CurrentBar - 1; }
+            if (IsPivotHigh(OW_PIV_LEN)) { _swingHigh = lastSwingHigh = High[OW_PIV_LEN]; _swingHighBar = CurrentBar - OW_PIV_LEN; }
+            if (IsPivotLow(OW_PIV_LEN)) { _swingLow = lastSwingLow = Low[OW_PIV_LEN]; _swingLowBar = CurrentBar - OW_PIV_LEN; }
         }
 
         private bool CleanTape()
         {
             bool atrOk = atr3[0] >= OW_ATR_RATIO * atr14[0];
             bool overlapOk = OverlapRatio(0) <= OW_OVERLAP_MAX;
-            bool adxOk = (adx != null ? adx[0] : 20.0) >= 16.0;
+            bool adxOk = (adx != null ? adx[0] : 20.0) >= OW_ADX_MIN;
             return atrOk && overlapOk && adxOk && choppiness < 72.0;
         }
 
@@ -602,7 +602,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             int baseStart;
             switch (m)
             {
-                case TradingBotOptimizerMode.Track:   baseStart = OW_RANGE_LOOK; break;
+                case TradingBotOptimizerMode.Track:   baseStart = 20; break;
                 case TradingBotOptimizerMode.Sport:   baseStart = 15; break;
                 case TradingBotOptimizerMode.Comfort: baseStart = 10; break;
                 case TradingBotOptimizerMode.Eco:     baseStart = 4; break;
@@ -627,7 +627,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
             switch (m)
             {
-                case TradingBotOptimizerMode.Track:   return OW_RANGE_LOOK;
+                case TradingBotOptimizerMode.Track:   return 20;
                 case TradingBotOptimizerMode.Sport:   return 15;
                 case TradingBotOptimizerMode.Comfort: return 10;
                 case TradingBotOptimizerMode.Eco:     return 4;
@@ -663,7 +663,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                     case TradingBotOptimizerMode.Track:   return Scaled(50);
                     case TradingBotOptimizerMode.Sport:   return Scaled(40);
                     case TradingBotOptimizerMode.Comfort: return Scaled(30);
-                    case TradingBotOptimizerMode.Eco:     return Scaled(OW_RANGE_LOOK);
+                    case TradingBotOptimizerMode.Eco:     return Scaled(20);
                     default:                              return Scaled(30);
                 }
             }
@@ -673,7 +673,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 case TradingBotOptimizerMode.Track:   return 50;
                 case TradingBotOptimizerMode.Sport:   return 40;
                 case TradingBotOptimizerMode.Comfort: return 30;
-                case TradingBotOptimizerMode.Eco:     return OW_RANGE_LOOK;
+                case TradingBotOptimizerMode.Eco:     return 20;
                 default:                              return 30;
             }
         }
@@ -2340,10 +2340,10 @@ namespace NinjaTrader.NinjaScript.Strategies
             _bullPct = bullPct;
             _bearPct = bearPct;
 
-            int cells = OW_RANGE_LOOK;
+            int cells = 20;
             Func<int, string> gaugeBar = pct =>
             {
-                // The bar has OW_RANGE_LOOK (20) cells. Example: 80 % → 16 filled cells and 4
+                // The bar has 20 cells. Example: 80 % → 16 filled cells and 4
                 // dots; 20 % → 4 filled.
                 int filledCells = (int)Math.Round(pct / 100.0 * cells);
                 return new string('■', filledCells).PadRight(cells, '·');
@@ -3274,7 +3274,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                             zonesCreated = true;
                             int dotBar = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
                             Draw.Text(this, $"Sup{targetCount}_{CurrentBar}", "", dotBar, keyLevel - 5 * tickSize, Brushes.LimeGreen);
-                            Draw.Rectangle(this, $"SupZone{targetCount}_{CurrentBar}", false, dotBar, keyLevel - 2 * tickSize, -32, keyLevel + 2 * tickSize, Brushes.DarkGreen, Brushes.Transparent, OW_RANGE_LOOK);
+                            Draw.Rectangle(this, $"SupZone{targetCount}_{CurrentBar}", false, dotBar, keyLevel - 2 * tickSize, -32, keyLevel + 2 * tickSize, Brushes.DarkGreen, Brushes.Transparent, 20);
 
                             Draw.TextFixed(
                                 this, "MainAlert",
@@ -3308,7 +3308,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                                 zonesCreated = true;
                                 int dotBar = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
                                 Draw.Text(this, $"Res{targetCount}_{CurrentBar}", "", dotBar, keyLevel + 5 * tickSize, Brushes.Pink);
-                                Draw.Rectangle(this, $"ResZone{targetCount}_{CurrentBar}", false, dotBar, keyLevel + 2 * tickSize, -32, keyLevel - 2 * tickSize, Brushes.DarkRed, Brushes.Transparent, OW_RANGE_LOOK);
+                                Draw.Rectangle(this, $"ResZone{targetCount}_{CurrentBar}", false, dotBar, keyLevel + 2 * tickSize, -32, keyLevel - 2 * tickSize, Brushes.DarkRed, Brushes.Transparent, 20);
 
                                 Draw.TextFixed(
                                     this, "MainAlert",
