@@ -2335,10 +2335,10 @@ namespace NinjaTrader.NinjaScript.Indicators
 				Brushes.Yellow);
 
 			Draw.Line(this,"" + CurrentBars[0] + " Line_22242441281509",
-				false, 4, Close[0] +  Convert.ToInt32((-StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((-StopLoss))*TickSize,
+				false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize,
 				Brushes.Yellow, DashStyleHelper.Solid, 4);              
 			Draw.Line(this,  "" + CurrentBars[0] + " Line_22092423421281509",
-				false, 4, Close[0] +  Convert.ToInt32((-StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((-StopLoss))*TickSize,
+				false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize,
 				Brushes.Red, DashStyleHelper.Dash, 2);
 		}
 
@@ -2380,10 +2380,10 @@ namespace NinjaTrader.NinjaScript.Indicators
 				Brushes.Yellow);
 
 			Draw.Line(this, "" + CurrentBars[0] + " Line_2223424235422291509",
-				false, 4, Close[0] + Convert.ToInt32((StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((StopLoss))*TickSize,
+				false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize,
 				Brushes.Yellow, DashStyleHelper.Solid, 4);              
 			Draw.Line(this, "" + CurrentBars[0] + " Line_20924243235222491509",
-				false, 4, Close[0] + Convert.ToInt32((StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((StopLoss))*TickSize,
+				false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize,
 				Brushes.Red, DashStyleHelper.Dash, 2);
 		}
 
@@ -2597,7 +2597,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			{
 				// Volatility proxy = ATR relative to venue-normalized ticks
 				double atr = (atr14 != null && CurrentBar > OW_RANGE_LOOK) ? atr14[0] : (High[0]-Low[0]);
-				double atrTicks = (double)Math.Round(Math.Max(2.0, Math.Min(6.0, 0.15 * (atr / TickSize))));
+				double atrTicks = Math.Round(Math.Max(2.0, Math.Min(6.0, 0.15 * (atr / TickSize))));
 				// 2..6 ticks scaled by venue; keeps A+B+C consistent
 
 				// Trend quality proxy
@@ -2990,10 +2990,10 @@ namespace NinjaTrader.NinjaScript.Indicators
 						Brushes.Yellow);
 		
 					Draw.Line(this,"" + CurrentBars[0] + " Line_22242441281509",
-						false, 4, Close[0] +  Convert.ToInt32((-StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((-StopLoss))*TickSize,
+						false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize,
 						Brushes.Yellow, DashStyleHelper.Solid, 4);              
 					Draw.Line(this,  "" + CurrentBars[0] + " Line_22092423421281509",
-						false, 4, Close[0] +  Convert.ToInt32((-StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((-StopLoss))*TickSize,
+						false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize,
 						Brushes.Red, DashStyleHelper.Dash, 2);
 		
 					prevCanLong = canTradeLong; prevCanShort = canTradeShort;
@@ -3057,10 +3057,10 @@ namespace NinjaTrader.NinjaScript.Indicators
 							Brushes.Yellow);
 		
 						Draw.Line(this, "" + CurrentBars[0] + " Line_2223424235422291509",
-							false, 4, Close[0] + Convert.ToInt32((StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((StopLoss))*TickSize,
+							false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize,
 							Brushes.Yellow, DashStyleHelper.Solid, 4);              
 						Draw.Line(this, "" + CurrentBars[0] + " Line_20924243235222491509",
-							false, 4, Close[0] + Convert.ToInt32((StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((StopLoss))*TickSize,
+							false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize,
 							Brushes.Red, DashStyleHelper.Dash, 2);
 		
 						prevCanLong = canTradeLong; prevCanShort = canTradeShort;
@@ -3140,10 +3140,10 @@ namespace NinjaTrader.NinjaScript.Indicators
 							Brushes.Yellow);
 		
 						Draw.Line(this,"" + CurrentBars[0] + " Line_22242441281509",
-							false, 4, Close[0] +  Convert.ToInt32((-StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((-StopLoss))*TickSize,
+							false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize,
 							Brushes.Yellow, DashStyleHelper.Solid, 4);              
 						Draw.Line(this,  "" + CurrentBars[0] + " Line_22092423421281509",
-							false, 4, Close[0] +  Convert.ToInt32((-StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((-StopLoss))*TickSize,
+							false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize,
 							Brushes.Red, DashStyleHelper.Dash, 2);
 		
 						prevCanLong = canTradeLong; prevCanShort = canTradeShort;
@@ -3226,10 +3226,10 @@ namespace NinjaTrader.NinjaScript.Indicators
 							Brushes.Yellow);
 		
 						Draw.Line(this, "" + CurrentBars[0] + " Line_2223424235422291509",
-							false, 4, Close[0] + Convert.ToInt32((StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((StopLoss))*TickSize,
+							false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize,
 							Brushes.Yellow, DashStyleHelper.Solid, 4);              
 						Draw.Line(this, "" + CurrentBars[0] + " Line_20924243235222491509",
-							false, 4, Close[0] + Convert.ToInt32((StopLoss))*TickSize, -4, Close[0] + Convert.ToInt32((StopLoss))*TickSize,
+							false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize,
 							Brushes.Red, DashStyleHelper.Dash, 2);
 		
 						prevCanLong = canTradeLong; prevCanShort = canTradeShort;

@@ -874,8 +874,8 @@ else
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_211221281509", false, 0, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.Red, DashStyleHelper.Solid, 4);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.White, DashStyleHelper.Dash, 2);
 							Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_211441281509", SigBuyLmt, 0, Low[0]-14*TickSize, Brushes.Yellow);
-							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22242441281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
-							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22092423421281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22242441281509", false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
+							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22092423421281509", false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
 							// The early return skips the validation entry and the exits for this
 							// bar, so the prev-state update is done here.
 							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
@@ -916,8 +916,8 @@ else
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2222235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.Green, DashStyleHelper.Solid, 4);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.White, DashStyleHelper.Dash, 2);
 							Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_2244235422291509", "SELL", 0, High[0]+14*TickSize, Brushes.Yellow);
-							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2223424235422291509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
-							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_20924243235222491509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2223424235422291509", false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
+							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_20924243235222491509", false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
 							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
@@ -973,8 +973,8 @@ else
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_211221281509", false, 0, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.Red, DashStyleHelper.Solid, 4);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.White, DashStyleHelper.Dash, 2);
 							Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_211441281509", SigBuyLmt, 0, Low[0]-14*TickSize, Brushes.Yellow);
-							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22242441281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
-							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22092423421281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22242441281509", false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
+							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22092423421281509", false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
 							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
@@ -1027,8 +1027,8 @@ else
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2222235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.Green, DashStyleHelper.Solid, 4);
 							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.White, DashStyleHelper.Dash, 2);
 							Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_2244235422291509", "SELL", 0, High[0]+14*TickSize, Brushes.Yellow);
-							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2223424235422291509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
-							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_20924243235222491509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2223424235422291509", false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
+							Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_20924243235222491509", false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
 							prevCanLong = canTradeLong; prevCanShort = canTradeShort;
 							return;
 						}
@@ -1129,7 +1129,7 @@ else
 							PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 							_lastExitLongBar = CurrentBar;
 							// Close the long position
-							ExitLong(Convert.ToInt32(Contract), "", "");
+							ExitLong(Contract, "", "");
 						}
 						// --- Exit shorts on bull strength ---
 						// Triggers when the PREVIOUS bull% was below threshold and the CURRENT is no longer below
@@ -1146,7 +1146,7 @@ else
 							PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 							_lastExitShortBar = CurrentBar;
 							// Close the short position
-							ExitShort(Convert.ToInt32(Contract), "", "");
+							ExitShort(Contract, "", "");
 						}
 						
 					}
@@ -2176,7 +2176,7 @@ else
                     double scale = Math.Sqrt(300.0 / barVolume); 
                     // Example: 400 volume gives sqrt(0.75) ≈ 0.866, so Sport 0.10 becomes 0.087.
                     // The minimum is 0.005.
-                    gate = Math.Max(0.005, baseMode * scale/1);
+                    gate = Math.Max(0.005, baseMode * scale);
                 }
             }
 
@@ -2947,8 +2947,8 @@ else
 					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_211221281509", false, 0, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.Red, DashStyleHelper.Solid, 4);
 					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.White, DashStyleHelper.Dash, 2);
 					Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_211441281509", SigBuyLmt, 0, Low[0]-14*TickSize, Brushes.Yellow);
-					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22242441281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
-					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22092423421281509", false, 4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(-StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22242441281509", false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
+					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_22092423421281509", false, 4, Close[0] - StopLoss*TickSize, -4, Close[0] - StopLoss*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
 				
 				}
 				
@@ -2968,8 +2968,8 @@ else
 					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2222235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.Green, DashStyleHelper.Solid, 4);
 					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss*StopLoss_To_Profit_Target_Ratio)*TickSize, Brushes.White, DashStyleHelper.Dash, 2);
 					Draw.Text(this, Convert.ToString(CurrentBars[0]) + " Text_2244235422291509", "SELL", 0, High[0]+14*TickSize, Brushes.Yellow);
-					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2223424235422291509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
-					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_20924243235222491509", false, 4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, -4, Close[0]+ Convert.ToInt32(StopLoss)*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
+					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_2223424235422291509", false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize, Brushes.Yellow, DashStyleHelper.Solid, 4);
+					Draw.Line(this, Convert.ToString(CurrentBars[0]) + " Line_20924243235222491509", false, 4, Close[0] + StopLoss*TickSize, -4, Close[0] + StopLoss*TickSize, Brushes.Red, DashStyleHelper.Dash, 2);
 				
 				}
 				
@@ -3098,7 +3098,7 @@ else
 
 				lastRequestedBuyPrice = limitPrice;
 				buyBarsWorking = 0;
-				EnterLongLimit(Convert.ToInt32(Contract), limitPrice, SigBuyLmt);
+				EnterLongLimit(Contract, limitPrice, SigBuyLmt);
 			}
 
 			// === Request an entry SHORT (side carried via Signal Name) ===
@@ -3110,7 +3110,7 @@ else
 
 				lastRequestedSellPrice = limitPrice;
 				sellBarsWorking = 0;
-				EnterShortLimit(Convert.ToInt32(Contract), limitPrice, SigSellLmt);
+				EnterShortLimit(Contract, limitPrice, SigSellLmt);
 			}
 
 		// === Centralized working-order management with chase + promotion ===
@@ -3270,7 +3270,7 @@ else
 						double bounded = GetPromotionLimitPrice(true); // true = buy
 						// The promoted entry uses its own signal name so that the stop/target set
 						// for SigBuyMkt attaches to it.
-						EnterLongLimit(Convert.ToInt32(Contract), bounded, SigBuyMkt);
+						EnterLongLimit(Contract, bounded, SigBuyMkt);
 					}
 					promoteBuyPending     = false;
 				}
@@ -3292,7 +3292,7 @@ else
 					{
 						// Marketable limit promotion (no naked final leg)
 						double bounded = GetPromotionLimitPrice(false); // false = sell
-						EnterShortLimit(Convert.ToInt32(Contract), bounded, SigSellMkt);
+						EnterShortLimit(Contract, bounded, SigSellMkt);
 					}
 					promoteSellPending     = false;
 				}

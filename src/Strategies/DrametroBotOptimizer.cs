@@ -91,7 +91,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                     int mins = Math.Max(1, p.Value);
                     const int anchorMinutes = 300;
                     double scale = Math.Sqrt((double)anchorMinutes / mins);
-                    gate = Math.Max(0.005, baseGate * scale / Math.Max(1.0, 1.0));
+                    gate = Math.Max(0.005, baseGate * scale);
                 }
             }
             return gate;
@@ -119,7 +119,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 int mins = Math.Max(1, BarsArray[bip].BarsPeriod.Value);
                 const int anchor = 300;
                 double scale = Math.Sqrt((double)anchor / mins);
-                return Math.Max(0.005, baseGate * scale / Math.Max(1.0, 1.0));
+                return Math.Max(0.005, baseGate * scale);
             }
             return baseGate;
         }
@@ -621,7 +621,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             if (isMin)
             {
                 double scale = Math.Sqrt(300.0 / mins);
-                Func<int,int> Scaled = v => Math.Max(3, (int)Math.Round(v * scale / 1.0));
+                Func<int,int> Scaled = v => Math.Max(3, (int)Math.Round(v * scale));
                 return Scaled(baseStart);
             }
 
@@ -657,7 +657,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             if (isMin)
             {
                 double scale = Math.Sqrt(300.0 / mins);
-                Func<int,int> Scaled = v => Math.Max(12, (int)Math.Round(v * scale / 1.0));
+                Func<int,int> Scaled = v => Math.Max(12, (int)Math.Round(v * scale));
                 switch (m)
                 {
                     case TradingBotOptimizerMode.Track:   return Scaled(50);
@@ -694,7 +694,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 var mins = Math.Max(1, p.Value);
                 const int anchor = 300;
                 double scale = Math.Sqrt((double)anchor / mins);
-                Func<int, int> Scaled = v => Math.Max(5, (int)Math.Round(v * scale / 1.0));
+                Func<int, int> Scaled = v => Math.Max(5, (int)Math.Round(v * scale));
                 switch (m)
                 {
                     case TradingBotOptimizerMode.Track:   return Scaled(A_TRACK);
@@ -1702,8 +1702,8 @@ namespace NinjaTrader.NinjaScript.Strategies
             Draw.Line(this, $"{CurrentBars[0]} Line_211221281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Red, DashStyleHelper.Dash, 4);
             Draw.Line(this, $"{CurrentBars[0]} Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);// 0 = no offset
             Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", $"{SigBuyLmt}", 0, Low[0] - 14 * TickSize, Brushes.Yellow);// 0 = no offset
-            Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
-            Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+            Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
+            Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
         }
 
         private void DoBearEntryActions()
@@ -1725,8 +1725,8 @@ namespace NinjaTrader.NinjaScript.Strategies
             Draw.Line(this, $"{CurrentBars[0]} Line_2222235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Green, DashStyleHelper.Dash, 4);
             Draw.Line(this, $"{CurrentBars[0]} Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);// 0 = no offset
             Draw.Text(this, $"{CurrentBars[0]} Text_2244235422291509", "SELL", 0, High[0] + 14 * TickSize, Brushes.Yellow);// 0 = no offset
-            Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
-            Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+            Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + StopLoss * TickSize, -4, Close[0] + StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
+            Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + StopLoss * TickSize, -4, Close[0] + StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
         }
 
         #endregion
@@ -1885,7 +1885,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             buyBarsWorking = 0;
             // The quantity comes from Contract (at least 1 by its Range). The signal name
             // SigBuyLmt ties the fill to the stop and target set in DataLoaded.
-            EnterLongLimit(Convert.ToInt32(Contract), limitPrice, SigBuyLmt);
+            EnterLongLimit(Contract, limitPrice, SigBuyLmt);
         }
 
         private void RequestSellEntry(double limitPrice)
@@ -1899,7 +1899,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
             lastRequestedSellPrice = limitPrice;
             sellBarsWorking = 0;
-            EnterShortLimit(Convert.ToInt32(Contract), limitPrice, SigSellLmt);
+            EnterShortLimit(Contract, limitPrice, SigSellLmt);
         }
         #endregion
 
@@ -2063,7 +2063,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                         double pxLimit = GetPromotionLimitPrice(true);
                         // The replacement is sent under SigBuyMkt, which has its own stop and
                         // target from DataLoaded, so the promoted entry also gets a bracket.
-                        EnterLongLimit(Convert.ToInt32(Contract), pxLimit, SigBuyMkt);
+                        EnterLongLimit(Contract, pxLimit, SigBuyMkt);
                     }
                     // The flag is cleared on every terminal state, including Filled and Rejected,
                     // so a later unrelated cancel cannot trigger a promotion.
@@ -2086,7 +2086,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                     if (wasPromoting && promoteSellPending && Position.MarketPosition == MarketPosition.Flat)
                     {
                         double pxLimit = GetPromotionLimitPrice(false);
-                        EnterShortLimit(Convert.ToInt32(Contract), pxLimit, SigSellMkt);
+                        EnterShortLimit(Contract, pxLimit, SigSellMkt);
                     }
                     promoteSellPending = false;
                 }
@@ -2574,8 +2574,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Draw.Line(this, $"{CurrentBars[0]} Line_211221281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Red, DashStyleHelper.Dash, 4);
                         Draw.Line(this, $"{CurrentBars[0]} Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);
                         Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", SigBuyLmt, 0, Low[0] - 14 * TickSize, Brushes.Yellow);
-                        Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
-                        Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+                        Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
+                        Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
                         // This return ends OnBarUpdate early. The validation-as-entry block and the
                         // exit alerts do not run on this bar, so the prevCanLong/prevCanShort
                         // update at the bottom is done here.
@@ -2618,8 +2618,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Draw.Line(this, $"{CurrentBars[0]} Line_2222235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Green, DashStyleHelper.Dash, 4);
                         Draw.Line(this, $"{CurrentBars[0]} Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);
                         Draw.Text(this, $"{CurrentBars[0]} Text_2244235422291509", "SELL", 0, High[0] + 14 * TickSize, Brushes.Yellow);
-                        Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
-                        Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+                        Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + StopLoss * TickSize, -4, Close[0] + StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
+                        Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + StopLoss * TickSize, -4, Close[0] + StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
                         prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                         return;
                     }
@@ -2673,8 +2673,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Draw.Line(this, $"{CurrentBars[0]} Line_211221281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Red, DashStyleHelper.Dash, 4);
                         Draw.Line(this, $"{CurrentBars[0]} Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);
                         Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", SigBuyLmt, 0, Low[0] - 14 * TickSize, Brushes.Yellow);
-                        Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
-                        Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(-StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+                        Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
+                        Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
                         prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                         return;
                     }
@@ -2728,8 +2728,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Draw.Line(this, $"{CurrentBars[0]} Line_2222235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Green, DashStyleHelper.Dash, 4);
                         Draw.Line(this, $"{CurrentBars[0]} Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);
                         Draw.Text(this, $"{CurrentBars[0]} Text_2244235422291509", "SELL", 0, High[0] + 14 * TickSize, Brushes.Yellow);
-                        Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
-                        Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, -4, Close[0] + Convert.ToInt32(StopLoss) * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
+                        Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + StopLoss * TickSize, -4, Close[0] + StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
+                        Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + StopLoss * TickSize, -4, Close[0] + StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
                         prevCanLong = canTradeLong; prevCanShort = canTradeShort;
                         return;
                     }
@@ -2823,7 +2823,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                     _lastExitLongBar = CurrentBar;
                     // The empty signal names address the whole position for the given quantity,
                     // regardless of which entry opened it.
-                    ExitLong(Convert.ToInt32(Contract), "", "");
+                    ExitLong(Contract, "", "");
                 }
 
                 if (_prevBullPct < ExitThreshold && !(_bullPct < ExitThreshold)
@@ -2835,7 +2835,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                         Brushes.Transparent, Brushes.Transparent, 0);
                     PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
                     _lastExitShortBar = CurrentBar;
-                    ExitShort(Convert.ToInt32(Contract), "", "");
+                    ExitShort(Contract, "", "");
                 }
             }
             #endregion
