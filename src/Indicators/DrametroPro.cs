@@ -1495,8 +1495,8 @@ namespace NinjaTrader.NinjaScript.Indicators
 				default:                   baseGate = 0.08; break; // Manual
 			}
 
-			// Chart-aware multiplier (Volume scaled; others unchanged)
-			double perChartMultiplier = baseGate;  // Default: no scaling
+			// Chart-aware gate (Volume scaled; others unchanged)
+			double gate = baseGate;  // Default: no scaling
 
 			if (BarsArray != null && BarsInProgress < BarsArray.Length && BarsArray[BarsInProgress] != null)
 			{
@@ -1510,17 +1510,17 @@ namespace NinjaTrader.NinjaScript.Indicators
 					// CENTERED: keep 300 as the baseline.
 					// G(P) = baseGate * sqrt(300 / P)
 					const int G = 300;
-					double tickScale = Math.Sqrt(G / (double)P);
-					perChartMultiplier = Math.Max(0.005, baseGate * tickScale);
+					double scale = Math.Sqrt(G / (double)P);
+					gate = Math.Max(0.005, baseGate * scale);
 				}
 				else
 				{
 					// Time-based, Range, Tick, etc.: no scaling
-					perChartMultiplier = baseGate;
+					gate = baseGate;
 				}
 			}
 
-			return perChartMultiplier;
+			return gate;
 		}
 		
 		/// <summary>
@@ -1546,8 +1546,8 @@ namespace NinjaTrader.NinjaScript.Indicators
 				{
 					int P = Math.Max(1, bp.Value);
 					const int G = 300;                       // keep 300 as your reference
-					double tickScale = Math.Sqrt(G / (double)P);
-					return Math.Max(0.005, baseGate * tickScale);
+					double scale = Math.Sqrt(G / (double)P);
+					return Math.Max(0.005, baseGate * scale);
 				}
 			}
 			return baseGate; // other charts: unchanged
@@ -2144,7 +2144,6 @@ namespace NinjaTrader.NinjaScript.Indicators
 
 			if (maxLookback < OW_RANGE_LOOK)
 				return;
-			double tientos = TickSize;
 			bool supFound = false;
 			bool resFound = false;
 
@@ -2159,16 +2158,16 @@ namespace NinjaTrader.NinjaScript.Indicators
 
 				for (int k = 0; k <= maxLookback; k++)
 				{
-					if (Math.Abs(Lows[1][k] - level) <= tientos && Closes[1][k] > level)
+					if (Math.Abs(Lows[1][k] - level) <= TickSize && Closes[1][k] > level)
 					{
 						c++;
 						if (c == i)
 						{
 							supFound = true;
 							// The primary bar that holds the 1m bar k bars ago.
-							int middle = CurrentBar - BarsArray[0].GetBar(Times[1][k]);
-							Draw.Text(this, "Sup" + i + "_" + CurrentBar, "", middle, level - 5 * TickSize, Brushes.LimeGreen);
-							Draw.Rectangle(this, "SupZone" + i + "_" + CurrentBar,false, middle, level - 2 * TickSize, -32, level + 2 * TickSize, Brushes.DarkGreen, Brushes.Transparent, 20);
+							int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][k]);
+							Draw.Text(this, "Sup" + i + "_" + CurrentBar, "", labelBarIndex, level - 5 * TickSize, Brushes.LimeGreen);
+							Draw.Rectangle(this, "SupZone" + i + "_" + CurrentBar,false, labelBarIndex, level - 2 * TickSize, -32, level + 2 * TickSize, Brushes.DarkGreen, Brushes.Transparent, 20);
 							Draw.TextFixed(this, "MainAlert",  PadTop(4) + "01: Support Zone Detected \nExpect a Bounce or Buying Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepSkyBlue, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
 							break;
 						}
@@ -2195,9 +2194,9 @@ namespace NinjaTrader.NinjaScript.Indicators
 							if (c == i)
 							{
 								resFound = true;
-								int middle = CurrentBar - BarsArray[0].GetBar(Times[1][k]);
-								Draw.Text(this, "Res" + i + "_" + CurrentBar,"", middle, level + 5 * TickSize, Brushes.Pink);
-								Draw.Rectangle(this, "ResZone" + i + "_" + CurrentBar, false, middle, level + 2 * TickSize, -32, level - 2 * TickSize, Brushes.DarkRed, Brushes.Transparent, 20);
+								int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][k]);
+								Draw.Text(this, "Res" + i + "_" + CurrentBar,"", labelBarIndex, level + 5 * TickSize, Brushes.Pink);
+								Draw.Rectangle(this, "ResZone" + i + "_" + CurrentBar, false, labelBarIndex, level + 2 * TickSize, -32, level - 2 * TickSize, Brushes.DarkRed, Brushes.Transparent, 20);
 								Draw.TextFixed(this, "MainAlert", PadTop(4) + "01: Resistance Zone Detected \nExpect a Pullback or Selling Pressure Incoming \n",TextPosition.TopLeft, Brushes.DeepPink, new SimpleFont("Arial", UiFontSize), Brushes.Transparent, Brushes.Transparent, 0);
 								break;
 							}
@@ -2641,41 +2640,41 @@ namespace NinjaTrader.NinjaScript.Indicators
 				}
 				else
 				{
-				int jt = 0, ut = 0, ruc = 0;
+				int bullVotes = 0, bearVotes = 0;
 				// Five votes: slopes of LinReg 200/100/50, close against SS35, and the SS9 Trend
-				// sign. A flat slope gives neither side a vote, so ut + jt can be below 5.
-				double eg = (LinReg(200)[0] - LinReg(200)[1]);
-				double tl = (LinReg(100)[0] - LinReg(100)[1]);
-				double sr = (LinReg(50)[0] - LinReg(50)[1]);
-				if (eg > 0) ut++; else if (eg < 0) jt++;
-				if (tl > 0) ut++; else if (tl < 0) jt++;
-				if (sr > 0) ut++; else if (sr < 0) jt++;
-				if (Close[0] >= AuSuperSmootherFilter35.SuperSmoother[0]) ut++; else jt++;
-				if (AuSuperSmootherFilter9.Trend[0] > 0) ut++; else jt++;
-				int yl = ut >= jt ? ut : jt;
+				// sign. A flat slope gives neither side a vote, so bullVotes + bearVotes can be below 5.
+				double slope200 = (LinReg(200)[0] - LinReg(200)[1]);
+				double slope100 = (LinReg(100)[0] - LinReg(100)[1]);
+				double slope50 = (LinReg(50)[0] - LinReg(50)[1]);
+				if (slope200 > 0) bullVotes++; else if (slope200 < 0) bearVotes++;
+				if (slope100 > 0) bullVotes++; else if (slope100 < 0) bearVotes++;
+				if (slope50 > 0) bullVotes++; else if (slope50 < 0) bearVotes++;
+				if (Close[0] >= AuSuperSmootherFilter35.SuperSmoother[0]) bullVotes++; else bearVotes++;
+				if (AuSuperSmootherFilter9.Trend[0] > 0) bullVotes++; else bearVotes++;
+				int leadVotes = bullVotes >= bearVotes ? bullVotes : bearVotes;
 				// Scale 5 votes → 100 integer steps (20,40,60,80,100)
-				_scanPct = (int)Math.Round(yl * 100.0 / 5.0);
-				_scanDir = (ut > jt) ? +1 : ((jt > ut) ? -1 : 0);
+				_scanPct = (int)Math.Round(leadVotes * 100.0 / 5.0);
+				_scanDir = (bullVotes > bearVotes) ? +1 : ((bearVotes > bullVotes) ? -1 : 0);
 
 				// ---- Stash current → previous (for next-bar comparison) ----
-				int cBull = _bullPct;
-				int cBear = _bearPct;
+				int prevBull = _bullPct;
+				int prevBear = _bearPct;
 
 				// ---- Compute raw current Bull/Bear percentages off the 5 votes ----
-				int bullRaw   = (int)Math.Round(ut * 100.0 / 5.0);
-				int bearRaw   = (int)Math.Round(jt * 100.0 / 5.0);
+				int bullRaw   = (int)Math.Round(bullVotes * 100.0 / 5.0);
+				int bearRaw   = (int)Math.Round(bearVotes * 100.0 / 5.0);
 
 				// State update (keep previous value for next bar compare)
 				_bullPct = bullRaw; _bearPct = bearRaw;
-				_prevBullPct = cBull; _prevBearPct = cBear;
+				_prevBullPct = prevBull; _prevBearPct = prevBear;
 
 				// ---------------- Console text ----------------
 				int cells = 20;
 				Func<int,string> Box = pct =>
 				{
 					// 20 cells, so each cell is 5%. Example: 60% fills 12 cells.
-					int fill15 = (int)Math.Round(pct / 100.0 * cells);
-					return new string('■', fill15).PadRight(cells, '·');
+					int filled = (int)Math.Round(pct / 100.0 * cells);
+					return new string('■', filled).PadRight(cells, '·');
 				};
 
 

@@ -492,14 +492,14 @@ if (UseAutoOW)
     double tol   = Math.Round(Math.Max(2, Math.Min(6, 0.15 * (atr / TickSize))));  // 2–6 ticks (rounded)
     // The hold-time is 2 bars when ATR(3) is at least 0.7 of ATR(14), and 3 bars otherwise. Before
     // 6 bars exist the current bar's range stands in for ATR(3).
-    int    persO = ((atr3 != null && CurrentBar > 5 ? atr3[0] : (High[0] - Low[0])) >= OW_ATR_RATIO * atr) ? 2 : 3; // less hold when short-term range expands
+    int    persistBars = ((atr3 != null && CurrentBar > 5 ? atr3[0] : (High[0] - Low[0])) >= OW_ATR_RATIO * atr) ? 2 : 3; // less hold when short-term range expands
     // The cooldown is 2 bars only when ADX is at least 22 and choppiness is at most 55, otherwise
     // 4. Before bar 21, ADX is taken as 20, so the cooldown is always 4 that early.
-    int    cooO  = ((adx != null && CurrentBar > OW_RANGE_LOOK ? adx[0] : 20) >= 22 && choppiness <= 55) ? 2 : 4;   // tighter cooldown in clean trend
+    int    cooldownBars  = ((adx != null && CurrentBar > OW_RANGE_LOOK ? adx[0] : 20) >= 22 && choppiness <= 55) ? 2 : 4;   // tighter cooldown in clean trend
 
     _owTickTolEff   = tol;
-    _owPersistEff   = persO;
-    _owCooldownEff  = cooO;
+    _owPersistEff   = persistBars;
+    _owCooldownEff  = cooldownBars;
 }
 else
 {
@@ -1376,7 +1376,7 @@ else
 			int baseComfort = 10;
 			int baseEco     = 4;   
 
-			int tfMinutes    = 300;
+			int barVolume    = 300;
 
 			// ---- Check if volume chart is active on THIS BIP ----
 			bool isVolume = false;
@@ -1385,13 +1385,13 @@ else
 				var bp = BarsArray[BarsInProgress].BarsPeriod;
 				isVolume = (bp.BarsPeriodType == BarsPeriodType.Volume);
 				if (isVolume)
-					tfMinutes = Math.Max(1, bp.Value); // 300/400/500
+					barVolume = Math.Max(1, bp.Value); // 300/400/500
 			}
 
 			if (isVolume)
 			{
 				// Scale by sqrt of volume ratio (300 volume = 1.0x, larger bars → smaller)
-				double scale = Math.Sqrt(300.0 / tfMinutes);
+				double scale = Math.Sqrt(300.0 / barVolume);
 
 				Func<int,int> scaleStart = (v) => Math.Max(3, (int)Math.Round(v * scale));
 				
@@ -1431,7 +1431,7 @@ else
 			int baseComfortLook  = 30;
 			int baseEcoLook      = 20;   
 
-			int tfMinutes    = 300;
+			int barVolume    = 300;
 
 
 			// ---- Check if volume chart is active on THIS BIP ----
@@ -1441,13 +1441,13 @@ else
 				var bp = BarsArray[BarsInProgress].BarsPeriod;
 				isVolume = (bp.BarsPeriodType == BarsPeriodType.Volume);
 				if (isVolume)
-					tfMinutes = Math.Max(1, bp.Value); // 300/400/500
+					barVolume = Math.Max(1, bp.Value); // 300/400/500
 			}
 
 			if (isVolume)
 			{
 				// Scale by sqrt of volume ratio (300 volume = 1.0x, larger bars → smaller)
-				double scale = Math.Sqrt(300.0 / tfMinutes);
+				double scale = Math.Sqrt(300.0 / barVolume);
 
 				// Example: 1000-volume gives scale ≈ 0.548, so Eco 20 becomes 11, which the floor
 				// raises to 12.
@@ -1484,10 +1484,10 @@ else
 				? autopilotSelectedMode 
 				: SelectedMode;
 
-            int base5_Track   = 50;
-            int base5_Sport   = 34;
-            int base5_Comfort = 21;
-            int base5_Eco     = 14;  
+            int baseTrack   = 50;
+            int baseSport   = 34;
+            int baseComfort = 21;
+            int baseEco     = 14;  
             var bp = BarsArray[BarsInProgress].BarsPeriod;
             if (bp.BarsPeriodType == BarsPeriodType.Volume)
             {
@@ -1509,11 +1509,11 @@ else
             {
                 switch(mode)
                 {
-                    case TradingBotMode.Track:   return base5_Track;
-                    case TradingBotMode.Sport:       return base5_Sport;
-                    case TradingBotMode.Comfort: return base5_Comfort;
-                    case TradingBotMode.Eco:     return base5_Eco;
-                    default:                     return base5_Comfort;
+                    case TradingBotMode.Track:   return baseTrack;
+                    case TradingBotMode.Sport:       return baseSport;
+                    case TradingBotMode.Comfort: return baseComfort;
+                    case TradingBotMode.Eco:     return baseEco;
+                    default:                     return baseComfort;
                 }
             }
         }
@@ -2147,18 +2147,18 @@ else
 				#region Auto SS9/Dot likelihood and trend test 
 		private double ModeGate(TradingBotMode m)
 		{
-			double baseMode;
+			double baseGate;
 
 			switch (m)
 			{
-				case TradingBotMode.Eco:       baseMode = 0.03; break;
-				case TradingBotMode.Comfort:   baseMode = 0.06; break;
-				case TradingBotMode.Sport:     baseMode = 0.10; break;
-				case TradingBotMode.Track:     baseMode = 0.15; break;
-				default:                       baseMode = 0.08; break;
+				case TradingBotMode.Eco:       baseGate = 0.03; break;
+				case TradingBotMode.Comfort:   baseGate = 0.06; break;
+				case TradingBotMode.Sport:     baseGate = 0.10; break;
+				case TradingBotMode.Track:     baseGate = 0.15; break;
+				default:                       baseGate = 0.08; break;
 			}
 			
-            double gate = baseMode;
+            double gate = baseGate;
 
             // --- Volume chart scaling: larger bars → lower gate ---
             if (BarsArray != null && BarsInProgress < BarsArray.Length 
@@ -2176,7 +2176,7 @@ else
                     double scale = Math.Sqrt(300.0 / barVolume); 
                     // Example: 400 volume gives sqrt(0.75) ≈ 0.866, so Sport 0.10 becomes 0.087.
                     // The minimum is 0.005.
-                    gate = Math.Max(0.005, baseMode * scale);
+                    gate = Math.Max(0.005, baseGate * scale);
                 }
             }
 
@@ -2186,18 +2186,18 @@ else
 				//  BarsInProgress : 2=300, 3=400, 4=500
 				private double ModeGateForBip(TradingBotMode m, int bip)
 				{
-					double baseMode;
+					double baseGate;
 					switch (m)
 					{
-						case TradingBotMode.Eco:       baseMode = 0.03; break;
-						case TradingBotMode.Comfort:   baseMode = 0.06; break;
-						case TradingBotMode.Sport:     baseMode = 0.10; break;
-						case TradingBotMode.Track:     baseMode = 0.15; break;
+						case TradingBotMode.Eco:       baseGate = 0.03; break;
+						case TradingBotMode.Comfort:   baseGate = 0.06; break;
+						case TradingBotMode.Sport:     baseGate = 0.10; break;
+						case TradingBotMode.Track:     baseGate = 0.15; break;
 						default:
-							baseMode = 0.08; break;
+							baseGate = 0.08; break;
 					}
 				
-					double gate = baseMode;
+					double gate = baseGate;
 				
 					// BIP is the secondary data series index. Guard null/out-of-range.
 					if (bip >= 0 && BarsArray != null && bip < BarsArray.Length 
@@ -2207,7 +2207,7 @@ else
 						int bipVol = Math.Max(1, BarsArray[bip].BarsPeriod.Value);  // 300/400/500 typically
 			
 						double scale = Math.Sqrt(300.0 / bipVol); 
-						gate = Math.Max(0.005, baseMode * scale);
+						gate = Math.Max(0.005, baseGate * scale);
 
 					}
 					return gate;
@@ -2378,11 +2378,11 @@ else
 						private double CurrentEnterGate()
 						{
 							var mode = SelectedMode == TradingBotMode.Autopilot ? autopilotSelectedMode : SelectedMode;
-							double baseMode = ModeGate(mode); // from Auto-Pilot (Eco/Comfort/Sport/Track)
+							double baseGate = ModeGate(mode); // from Auto-Pilot (Eco/Comfort/Sport/Track)
 							// Example: Sport gate 0.10 * 0.95 = 0.095. The anticipation tests use
 							// 85% of that, about 0.081.
 							double warmup   = 0.95;          // slight loosening on fresh trend
-							return baseMode * warmup;
+							return baseGate * warmup;
 						}
 		
 						private bool TrendUpAnticipated()
@@ -3094,7 +3094,7 @@ else
 				// at most one entry is live per side.
 				if (buyOrder != null && buyOrder.OrderState == OrderState.Working) return;
 				// With UseLimitPullbackEntry the limit rests at the pullback price that the chart labels.
-				if (UseLimitPullbackEntry) limitPrice = Rt(LongLimitPrice());
+				if (UseLimitPullbackEntry) limitPrice = RoundToTick(LongLimitPrice());
 
 				lastRequestedBuyPrice = limitPrice;
 				buyBarsWorking = 0;
@@ -3106,7 +3106,7 @@ else
 			{
 				if (Position.MarketPosition != MarketPosition.Flat) return;
 				if (sellOrder != null && sellOrder.OrderState == OrderState.Working) return;
-				if (UseLimitPullbackEntry) limitPrice = Rt(ShortLimitPrice());
+				if (UseLimitPullbackEntry) limitPrice = RoundToTick(ShortLimitPrice());
 
 				lastRequestedSellPrice = limitPrice;
 				sellBarsWorking = 0;
@@ -3128,7 +3128,7 @@ else
                     // The chased price never rises above the originally requested price. Example:
                     // requested 100.00 with ask 100.50 and ChaseTicks 2 at tick 0.25 gives
                     // min(100.00, 100.00) = 100.00.
-                    double cappedTarget = Rt(Math.Min(lastRequestedBuyPrice, tgt));
+                    double cappedTarget = RoundToTick(Math.Min(lastRequestedBuyPrice, tgt));
 					// The order is changed only for a move of at least one tick, and at most once
 					// per bar, to limit change requests.
 					if (cappedTarget > 0 && Math.Abs(cappedTarget - buyOrder.LimitPrice) >= TickSize)
@@ -3157,7 +3157,7 @@ else
 				if (IsRealtime && ChaseTicks > 0 && lastChangeBarSell != CurrentBar)
 				{
 					double tgt = GetSafeBidOrClose() + ChaseTicks * TickSize;
-				    double cappedTarget = Rt(Math.Max(lastRequestedSellPrice, tgt));
+				    double cappedTarget = RoundToTick(Math.Max(lastRequestedSellPrice, tgt));
 					if (cappedTarget > 0 && Math.Abs(cappedTarget - sellOrder.LimitPrice) >= TickSize)
 					{
 						ChangeOrder(sellOrder, sellOrder.Quantity, cappedTarget, 0);
@@ -3176,7 +3176,7 @@ else
 		// === Safe helpers ===
 		private bool IsRealtime { get { return State == State.Realtime && !IsInStrategyAnalyzer; } }
 
-		private double Rt(double px)
+		private double RoundToTick(double px)
 		{
 			return Instrument.MasterInstrument.RoundToTickSize(px);
 		}
@@ -3221,12 +3221,12 @@ else
 			if (isBuy)
 			{
 				// Marketable buy: cap above touch
-				return Rt(touch + cap * TickSize);
+				return RoundToTick(touch + cap * TickSize);
 			}
 			else
 			{
 				// Marketable sell: cap below touch
-				return Rt(touch - cap * TickSize);
+				return RoundToTick(touch - cap * TickSize);
 			}
 		}
 

@@ -88,9 +88,9 @@ namespace NinjaTrader.NinjaScript.Strategies
                 var p = BarsArray[BarsInProgress].BarsPeriod;
                 if (p.BarsPeriodType == BarsPeriodType.Volume)
                 {
-                    int mins = Math.Max(1, p.Value);
-                    const int anchorMinutes = 300;
-                    double scale = Math.Sqrt((double)anchorMinutes / mins);
+                    int barVolume = Math.Max(1, p.Value);
+                    const int anchorVolume = 300;
+                    double scale = Math.Sqrt((double)anchorVolume / barVolume);
                     gate = Math.Max(0.005, baseGate * scale);
                 }
             }
@@ -116,9 +116,9 @@ namespace NinjaTrader.NinjaScript.Strategies
             if (bip >= 0 && BarsArray != null && bip < BarsArray.Length && BarsArray[bip] != null &&
                 BarsArray[bip].BarsPeriod.BarsPeriodType == BarsPeriodType.Volume)
             {
-                int mins = Math.Max(1, BarsArray[bip].BarsPeriod.Value);
-                const int anchor = 300;
-                double scale = Math.Sqrt((double)anchor / mins);
+                int barVolume = Math.Max(1, BarsArray[bip].BarsPeriod.Value);
+                const int anchorVolume = 300;
+                double scale = Math.Sqrt((double)anchorVolume / barVolume);
                 return Math.Max(0.005, baseGate * scale);
             }
             return baseGate;
@@ -594,7 +594,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         #region MomentumWave_dispatch_dots
 
         #region SpecialCase_FaultyTimeAlignment
-        // On volume series the scan window is scaled by the bar size relative to a 300-volume anchor;
+        // On volume series the scan window is scaled by the bar size relative to a 300-volume anchorVolume;
         // other bar types use the fixed table.
         private int GetDivergenceStartByMode()
         {
@@ -609,18 +609,18 @@ namespace NinjaTrader.NinjaScript.Strategies
                 default:                              baseStart = 10; break;
             }
 
-            bool isMin = false;
-            int mins = 300;
+            bool isVolume = false;
+            int barVolume = 300;
             if (BarsInProgress < BarsArray.Length && BarsArray[BarsInProgress] != null)
             {
                 var p = BarsArray[BarsInProgress].BarsPeriod;
-                isMin = (p.BarsPeriodType == BarsPeriodType.Volume);
-                if (isMin) mins = Math.Max(1, p.Value);
+                isVolume = (p.BarsPeriodType == BarsPeriodType.Volume);
+                if (isVolume) barVolume = Math.Max(1, p.Value);
             }
 
-            if (isMin)
+            if (isVolume)
             {
-                double scale = Math.Sqrt(300.0 / mins);
+                double scale = Math.Sqrt(300.0 / barVolume);
                 Func<int,int> Scaled = v => Math.Max(3, (int)Math.Round(v * scale));
                 return Scaled(baseStart);
             }
@@ -645,18 +645,18 @@ namespace NinjaTrader.NinjaScript.Strategies
         {
             var m = (SelectedMode == TradingBotOptimizerMode.Autopilot) ? autopilotSelectedMode : SelectedMode;
 
-            bool isMin = false;
-            int mins = 300;
+            bool isVolume = false;
+            int barVolume = 300;
             if (BarsInProgress < BarsArray.Length && BarsArray[BarsInProgress] != null)
             {
                 var p = BarsArray[BarsInProgress].BarsPeriod;
-                isMin = (p.BarsPeriodType == BarsPeriodType.Volume);
-                if (isMin) mins = Math.Max(1, p.Value);
+                isVolume = (p.BarsPeriodType == BarsPeriodType.Volume);
+                if (isVolume) barVolume = Math.Max(1, p.Value);
             }
 
-            if (isMin)
+            if (isVolume)
             {
-                double scale = Math.Sqrt(300.0 / mins);
+                double scale = Math.Sqrt(300.0 / barVolume);
                 Func<int,int> Scaled = v => Math.Max(12, (int)Math.Round(v * scale));
                 switch (m)
                 {
@@ -691,9 +691,9 @@ namespace NinjaTrader.NinjaScript.Strategies
             if (p.BarsPeriodType == BarsPeriodType.Volume)
             {
                 const int A_TRACK = 34, A_SPORT = 21, A_COMFORT = 14, A_ECO = 10;
-                var mins = Math.Max(1, p.Value);
-                const int anchor = 300;
-                double scale = Math.Sqrt((double)anchor / mins);
+                var barVolume = Math.Max(1, p.Value);
+                const int anchorVolume = 300;
+                double scale = Math.Sqrt((double)anchorVolume / barVolume);
                 Func<int, int> Scaled = v => Math.Max(5, (int)Math.Round(v * scale));
                 switch (m)
                 {
@@ -1453,28 +1453,28 @@ namespace NinjaTrader.NinjaScript.Strategies
 
             SolidColorBrush brush = bullish ? Brushes.DarkGreen : Brushes.DarkRed;
 
-            int   lookBack = 1;
-            double atrOffset = 6.0 * TickSize;
+            int   barsAroundCenter = 1;
+            double radius = 6.0 * TickSize;
 
             Draw.Ellipse(this, $"ScopeRing_{(bullish ? "B" : "S")}_{CurrentBar}",
-                         false, lookBack, price + atrOffset, -lookBack, price - atrOffset, brush, Brushes.Transparent, 2);
+                         false, barsAroundCenter, price + radius, -barsAroundCenter, price - radius, brush, Brushes.Transparent, 2);
 
-            double tickBreak = atrOffset * 0.4;
+            double crossLen = radius * 0.4;
 
             Draw.Line(this, $"ScopeN_{(bullish ? "B" : "S")}_{CurrentBar}",
-                      false, 0, price + atrOffset, 0, price + atrOffset - tickBreak,
+                      false, 0, price + radius, 0, price + radius - crossLen,
                       brush, DashStyleHelper.Dash, 3);
 
             Draw.Line(this, $"ScopeS_{(bullish ? "B" : "S")}_{CurrentBar}",
-                      false, 0, price - atrOffset, 0, price - atrOffset + tickBreak,
+                      false, 0, price - radius, 0, price - radius + crossLen,
                       brush, DashStyleHelper.Dash, 3);
 
             Draw.Line(this, $"ScopeW_{(bullish ? "B" : "S")}_{CurrentBar}",
-                      false, -1, price - tickBreak * 0.15, -1, price + tickBreak * 0.15,
+                      false, -1, price - crossLen * 0.15, -1, price + crossLen * 0.15,
                       brush, DashStyleHelper.Dash, 3);
 
             Draw.Line(this, $"ScopeE_{(bullish ? "B" : "S")}_{CurrentBar}",
-                      false, 1, price - tickBreak * 0.15, 1, price + tickBreak * 0.15,
+                      false, 1, price - crossLen * 0.15, 1, price + crossLen * 0.15,
                       brush, DashStyleHelper.Dash, 3);
         }
 
@@ -1741,16 +1741,16 @@ namespace NinjaTrader.NinjaScript.Strategies
         /// </summary>
         private bool S3_BullFlipWithGap(int k)
         {
-            int idxGreen = k + 1;
-            if (CurrentBar < idxGreen) return false;
-            return Dot35BearAt(idxGreen) && Dot35At(0);
+            int prevBarsAgo = k + 1;
+            if (CurrentBar < prevBarsAgo) return false;
+            return Dot35BearAt(prevBarsAgo) && Dot35At(0);
         }
 
         private bool S3_BearFlipWithGap(int k)
         {
-            int idxRed = k + 1;
-            if (CurrentBar < idxRed) return false;
-            return Dot35At(idxRed) && Dot35BearAt(0);
+            int prevBarsAgo = k + 1;
+            if (CurrentBar < prevBarsAgo) return false;
+            return Dot35At(prevBarsAgo) && Dot35BearAt(0);
         }
 
         private bool LongFiltersOK()
@@ -1785,29 +1785,29 @@ namespace NinjaTrader.NinjaScript.Strategies
         /// </summary>
         private bool ValidationGateLongSatisfiedNow()
         {
-            bool mv = canTradeLong;
-            bool ok = !UseTSFilter || !(_bullPct < MinBullPctForLong);
+            bool momentumLeg = canTradeLong;
+            bool tsLeg = !UseTSFilter || !(_bullPct < MinBullPctForLong);
 
             switch (ValidationBotOptimizerModeSelection)
             {
-                case ValidationBotOptimizerMode.Momentum: return mv;
-                case ValidationBotOptimizerMode.TrendStrength: return ok;
-                case ValidationBotOptimizerMode.Both: return mv && ok;
-                default:                   return mv && ok;
+                case ValidationBotOptimizerMode.Momentum: return momentumLeg;
+                case ValidationBotOptimizerMode.TrendStrength: return tsLeg;
+                case ValidationBotOptimizerMode.Both: return momentumLeg && tsLeg;
+                default:                   return momentumLeg && tsLeg;
             }
         }
 
         private bool ValidationGateShortSatisfiedNow()
         {
-            bool mv = canTradeShort;
-            bool ok = !UseTSFilter || !(_bearPct < MinBearPctForShort);
+            bool momentumLeg = canTradeShort;
+            bool tsLeg = !UseTSFilter || !(_bearPct < MinBearPctForShort);
 
             switch (ValidationBotOptimizerModeSelection)
             {
-                case ValidationBotOptimizerMode.Momentum: return mv;
-                case ValidationBotOptimizerMode.TrendStrength: return ok;
-                case ValidationBotOptimizerMode.Both: return mv && ok;
-                default:                   return mv && ok;
+                case ValidationBotOptimizerMode.Momentum: return momentumLeg;
+                case ValidationBotOptimizerMode.TrendStrength: return tsLeg;
+                case ValidationBotOptimizerMode.Both: return momentumLeg && tsLeg;
+                default:                   return momentumLeg && tsLeg;
             }
         }
 
@@ -1879,7 +1879,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             // With UseLimitPullbackEntry the limit rests at the pullback price that the chart
             // labels.
             if (UseLimitPullbackEntry)
-                limitPrice = Rt(LongLimitPrice());
+                limitPrice = RoundToTick(LongLimitPrice());
 
             lastRequestedBuyPrice = limitPrice;
             buyBarsWorking = 0;
@@ -1895,7 +1895,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             if (sellOrder != null && sellOrder.OrderState == OrderState.Working)
                 return;
             if (UseLimitPullbackEntry)
-                limitPrice = Rt(ShortLimitPrice());
+                limitPrice = RoundToTick(ShortLimitPrice());
 
             lastRequestedSellPrice = limitPrice;
             sellBarsWorking = 0;
@@ -1925,7 +1925,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                     // chasing never pays more than the original request. Example: requested
                     // 100.00, ask 100.50, ChaseTicks 2 at 0.25 → target 100.00 → the limit stays
                     // at 100.00.
-                    double move = Rt(Math.Min(lastRequestedBuyPrice, target));
+                    double move = RoundToTick(Math.Min(lastRequestedBuyPrice, target));
                     // A change is sent only when the new price differs by at least one tick from
                     // the working limit. This avoids resubmitting an order at an unchanged price.
                     if (move > 0 && Math.Abs(move - buyOrder.LimitPrice) >= TickSize)
@@ -1954,7 +1954,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                     double target = GetSafeBidOrClose() + ChaseTicks * TickSize;
                     // Math.Max keeps the moved sell limit at or above the first requested price,
                     // the mirror of the buy rule.
-                    double move = Rt(Math.Max(lastRequestedSellPrice, target));
+                    double move = RoundToTick(Math.Max(lastRequestedSellPrice, target));
                     if (move > 0 && Math.Abs(move - sellOrder.LimitPrice) >= TickSize)
                     {
                         ChangeOrder(sellOrder, sellOrder.Quantity, move, 0);
@@ -1981,7 +1981,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         /// Every limit price passes through the instrument's tick rounding before ChangeOrder,
         /// because an off-tick price can be rejected.
         /// </summary>
-        private double Rt(double px)
+        private double RoundToTick(double px)
         {
             return Instrument.MasterInstrument.RoundToTickSize(px);
         }
@@ -2024,9 +2024,9 @@ namespace NinjaTrader.NinjaScript.Strategies
             int maxTicks = Math.Max(0, MaxPromotionSlippageTicks);
 
             if (isBuy)
-                return Rt(cur + maxTicks * TickSize);
+                return RoundToTick(cur + maxTicks * TickSize);
             else
-                return Rt(cur - maxTicks * TickSize);
+                return RoundToTick(cur - maxTicks * TickSize);
         }
         #endregion
 
@@ -2050,7 +2050,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                     // A cancel is only treated as a timeout promotion when promoteBuyPending was
                     // set by ManagePendingEntries. A cancel from any other source leaves that flag
                     // false, and no replacement order is sent.
-                    bool wasPromoting = (orderState == OrderState.Cancelled);
+                    bool wasCancelled = (orderState == OrderState.Cancelled);
                     buyOrder = null;
                     buyBarsWorking = 0;
                     lastRequestedBuyPrice = double.NaN;
@@ -2058,7 +2058,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                     // The position must still be flat. A cancel can arrive after a partial or full
                     // fill elsewhere, and a second entry would then add to the position.
-                    if (wasPromoting && promoteBuyPending && Position.MarketPosition == MarketPosition.Flat)
+                    if (wasCancelled && promoteBuyPending && Position.MarketPosition == MarketPosition.Flat)
                     {
                         double pxLimit = GetPromotionLimitPrice(true);
                         // The replacement is sent under SigBuyMkt, which has its own stop and
@@ -2075,7 +2075,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             {
                 if (orderState == OrderState.Filled || orderState == OrderState.Cancelled || orderState == OrderState.Rejected)
                 {
-                    bool wasPromoting = (orderState == OrderState.Cancelled);
+                    bool wasCancelled = (orderState == OrderState.Cancelled);
                     sellOrder = null;
                     sellBarsWorking = 0;
                     lastRequestedSellPrice = double.NaN;
@@ -2083,7 +2083,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                     // The same promotion rule applies on the short side: only a timeout cancel on
                     // a flat position re-enters, at the capped bid price.
-                    if (wasPromoting && promoteSellPending && Position.MarketPosition == MarketPosition.Flat)
+                    if (wasCancelled && promoteSellPending && Position.MarketPosition == MarketPosition.Flat)
                     {
                         double pxLimit = GetPromotionLimitPrice(false);
                         EnterShortLimit(Contract, pxLimit, SigSellMkt);
@@ -2224,10 +2224,10 @@ namespace NinjaTrader.NinjaScript.Strategies
                 // Configure. That is why they are built in DataLoaded.
                 lrByBip = new LinReg[BarsArray.Length];
                 lrActivePeriodByBip = new int[BarsArray.Length];
-                for (int _i = 0; _i < lrActivePeriodByBip.Length; _i++) lrActivePeriodByBip[_i] = -1;
+                for (int i = 0; i < lrActivePeriodByBip.Length; i++) lrActivePeriodByBip[i] = -1;
 
                 trendEmaByBip = new double[BarsArray.Length];
-                for (int _i = 0; _i < trendEmaByBip.Length; _i++) trendEmaByBip[_i] = 0.0;
+                for (int i = 0; i < trendEmaByBip.Length; i++) trendEmaByBip[i] = 0.0;
 
                 lrWaveInd = LinReg(Close, WaveLen);
                 lrMicroInd = LinReg(Close, MicroLen);
@@ -3113,27 +3113,27 @@ namespace NinjaTrader.NinjaScript.Strategies
         /// </summary>
         private void UpdateAutoTradingBotOptimizerMode_AllVolumes_Median()
         {
-            var bipsApplies = new[] { volBip300, volBip400, volBip500 };
-            var perBipL = new int[3];
-            var perBipFlat = new bool[3];
-            var perBipIdx = new int[3];
-            var perBipV = new double[3];
-            var perBipS = new double[3];
-            var perBipC = new double[3];
-            var perBipN = 0;
+            var bips = new[] { volBip300, volBip400, volBip500 };
+            var scores = new int[3];
+            var flats = new bool[3];
+            var bipsUsed = new int[3];
+            var vols = new double[3];
+            var slopes = new double[3];
+            var chops = new double[3];
+            var usedCount = 0;
 
-            for (int k = 0; k < bipsApplies.Length; k++)
+            for (int k = 0; k < bips.Length; k++)
             {
-                int bip = bipsApplies[k];
+                int bip = bips[k];
                 // A series is skipped until it has 35 bars, because StdDev(34) and the true-range
                 // loop read back that far. If none qualify, the mode and metrics keep their
                 // previous values.
                 if (bip >= BarsArray.Length || CurrentBars[bip] < 35) continue;
 
-                var hl = StdDev(Closes[bip], 34)[0];
-                var slp = LinRegSlope(Closes[bip], 14)[0];
-                var r = (bip == volBip400) ? rsiIndicator400[0] : (bip == volBip500) ? rsiIndicator500[0] : rsiIndicator300[0];
-                var mac = (bip == volBip400) ? macdIndicator400.Diff[0] : (bip == volBip500) ? macdIndicator500.Diff[0] : macdIndicator300.Diff[0];
+                var stdDev = StdDev(Closes[bip], 34)[0];
+                var slope = LinRegSlope(Closes[bip], 14)[0];
+                var rsi = (bip == volBip400) ? rsiIndicator400[0] : (bip == volBip500) ? rsiIndicator500[0] : rsiIndicator300[0];
+                var macdDiff = (bip == volBip400) ? macdIndicator400.Diff[0] : (bip == volBip500) ? macdIndicator500.Diff[0] : macdIndicator300.Diff[0];
 
                 #region ADX_Pick_Trend_Diff
                 double sumTR = 0, hi = Highs[bip][0], lo = Lows[bip][0];
@@ -3158,30 +3158,30 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                 int score = 0;
                 if (chop < 45.0) score += 2; else if (chop > 65.0) score -= 2;
-                double avgHL = SMA(StdDev(Closes[bip], 34), 20)[0];
-                if (hl > 1.15 * avgHL) score += 1;
-                if (slp > 0.02) score += 2; else if (slp < -0.015) score -= 2;
+                double avgStdDev = SMA(StdDev(Closes[bip], 34), 20)[0];
+                if (stdDev > 1.15 * avgStdDev) score += 1;
+                if (slope > 0.02) score += 2; else if (slope < -0.015) score -= 2;
                 // RSI adds +2 at 60 or more, +1 from 50 to 60, −1 from 40 to 50 and −2 at 40 or
                 // less. The MACD histogram uses ±0.1 and ±0.02 the same way. The thresholds are
                 // absolute price units, not scaled by tick size.
-                if (r >= 60) score += 2; else if (r >= 50 && r < 60) score += 1; else if (r <= 40) score -= 2; else if (r < 50) score -= 1;
-                if (mac >= 0.1) score += 2; else if (mac >= 0.02) score += 1; else if (mac <= -0.1) score -= 2; else if (mac < -0.02) score -= 1;
+                if (rsi >= 60) score += 2; else if (rsi >= 50 && rsi < 60) score += 1; else if (rsi <= 40) score -= 2; else if (rsi < 50) score -= 1;
+                if (macdDiff >= 0.1) score += 2; else if (macdDiff >= 0.02) score += 1; else if (macdDiff <= -0.1) score -= 2; else if (macdDiff < -0.02) score -= 1;
                 #endregion
 
-                perBipL[perBipN] = score;
-                perBipFlat[perBipN] = flat;
-                perBipIdx[perBipN] = bip;
-                perBipV[perBipN] = hl;
-                perBipS[perBipN] = slp;
-                perBipC[perBipN] = chop;
-                perBipN++;
+                scores[usedCount] = score;
+                flats[usedCount] = flat;
+                bipsUsed[usedCount] = bip;
+                vols[usedCount] = stdDev;
+                slopes[usedCount] = slope;
+                chops[usedCount] = chop;
+                usedCount++;
             } // end for bips
 
 
-            if (perBipN == 0) return;
+            if (usedCount == 0) return;
 
             bool allFlat = true;
-            for (int k = 0; k < perBipN; k++) allFlat = allFlat && perBipFlat[k];
+            for (int k = 0; k < usedCount; k++) allFlat = allFlat && flats[k];
             if (allFlat)
             {
                 autopilotSelectedMode = TradingBotOptimizerMode.Eco;
@@ -3190,26 +3190,26 @@ namespace NinjaTrader.NinjaScript.Strategies
             else
             {
                 // Median of per-BIP scores (robust to one BIP going off)
-                var sorted = new int[perBipN];
-                Array.Copy(perBipL, sorted, perBipN);
-                Array.Sort(sorted, 0, perBipN);
-                // With three scores the median is the middle one; with two, perBipN/2 = 1 takes
+                var sorted = new int[usedCount];
+                Array.Copy(scores, sorted, usedCount);
+                Array.Sort(sorted, 0, usedCount);
+                // With three scores the median is the middle one; with two, usedCount/2 = 1 takes
                 // the higher. Example: scores 7, 2, 4 → sorted 2, 4, 7 → 4 → Sport.
-                int agg = sorted[perBipN / 2];
-                if (agg >= 6) autopilotSelectedMode = TradingBotOptimizerMode.Track;
-                else if (agg >= 3) autopilotSelectedMode = TradingBotOptimizerMode.Sport;
-                else if (agg >= 1) autopilotSelectedMode = TradingBotOptimizerMode.Comfort;
+                int medianScore = sorted[usedCount / 2];
+                if (medianScore >= 6) autopilotSelectedMode = TradingBotOptimizerMode.Track;
+                else if (medianScore >= 3) autopilotSelectedMode = TradingBotOptimizerMode.Sport;
+                else if (medianScore >= 1) autopilotSelectedMode = TradingBotOptimizerMode.Comfort;
                 else autopilotSelectedMode = TradingBotOptimizerMode.Eco;
 
                   // Snapshot display values from the BIP whose score matched the median
-                int rep = -1;
-                // rep is always found, because agg was copied from perBipL.
-                for (int k = 0; k < perBipN; k++) { if (perBipL[k] == agg) { rep = k; break; } }
-                volatility = perBipV[rep];
-                slope14 = perBipS[rep];
-                choppiness = perBipC[rep];
-                _mRsi = (perBipIdx[rep] == volBip400) ? rsiIndicator400[0] : (perBipIdx[rep] == volBip500) ? rsiIndicator500[0] : rsiIndicator300[0];
-                _mMacd = (perBipIdx[rep] == volBip400) ? macdIndicator400.Diff[0] : (perBipIdx[rep] == volBip500) ? macdIndicator500.Diff[0] : macdIndicator300.Diff[0];
+                int medianIdx = -1;
+                // medianIdx is always found, because medianScore was copied from scores.
+                for (int k = 0; k < usedCount; k++) { if (scores[k] == medianScore) { medianIdx = k; break; } }
+                volatility = vols[medianIdx];
+                slope14 = slopes[medianIdx];
+                choppiness = chops[medianIdx];
+                _mRsi = (bipsUsed[medianIdx] == volBip400) ? rsiIndicator400[0] : (bipsUsed[medianIdx] == volBip500) ? rsiIndicator500[0] : rsiIndicator300[0];
+                _mMacd = (bipsUsed[medianIdx] == volBip400) ? macdIndicator400.Diff[0] : (bipsUsed[medianIdx] == volBip500) ? macdIndicator500.Diff[0] : macdIndicator300.Diff[0];
                 _mSlope = slope14;
                 _mChop = choppiness;
 
@@ -3272,9 +3272,9 @@ namespace NinjaTrader.NinjaScript.Strategies
                         if (validCount == targetCount)
                         {
                             zonesCreated = true;
-                            int dotBar = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
-                            Draw.Text(this, $"Sup{targetCount}_{CurrentBar}", "", dotBar, keyLevel - 5 * tickSize, Brushes.LimeGreen);
-                            Draw.Rectangle(this, $"SupZone{targetCount}_{CurrentBar}", false, dotBar, keyLevel - 2 * tickSize, -32, keyLevel + 2 * tickSize, Brushes.DarkGreen, Brushes.Transparent, 20);
+                            int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
+                            Draw.Text(this, $"Sup{targetCount}_{CurrentBar}", "", labelBarIndex, keyLevel - 5 * tickSize, Brushes.LimeGreen);
+                            Draw.Rectangle(this, $"SupZone{targetCount}_{CurrentBar}", false, labelBarIndex, keyLevel - 2 * tickSize, -32, keyLevel + 2 * tickSize, Brushes.DarkGreen, Brushes.Transparent, 20);
 
                             Draw.TextFixed(
                                 this, "MainAlert",
@@ -3306,9 +3306,9 @@ namespace NinjaTrader.NinjaScript.Strategies
                             if (validCount == targetCount)
                             {
                                 zonesCreated = true;
-                                int dotBar = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
-                                Draw.Text(this, $"Res{targetCount}_{CurrentBar}", "", dotBar, keyLevel + 5 * tickSize, Brushes.Pink);
-                                Draw.Rectangle(this, $"ResZone{targetCount}_{CurrentBar}", false, dotBar, keyLevel + 2 * tickSize, -32, keyLevel - 2 * tickSize, Brushes.DarkRed, Brushes.Transparent, 20);
+                                int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
+                                Draw.Text(this, $"Res{targetCount}_{CurrentBar}", "", labelBarIndex, keyLevel + 5 * tickSize, Brushes.Pink);
+                                Draw.Rectangle(this, $"ResZone{targetCount}_{CurrentBar}", false, labelBarIndex, keyLevel + 2 * tickSize, -32, keyLevel - 2 * tickSize, Brushes.DarkRed, Brushes.Transparent, 20);
 
                                 Draw.TextFixed(
                                     this, "MainAlert",
