@@ -39,8 +39,8 @@ namespace NinjaTrader.NinjaScript.Indicators
 		public bool AllowPrevCrossDotNow ;
 		public bool EnableOppositeDotAssist;
 		
-		/* ===== Trend Strength gauge (top-right) — v6.6 single-line 1m Ready Line (bull% | bear%) ===== */
-		private int _scanPct = 0;                // 0..100 (overall score; will be replaced by 1m Ready Line)
+		/* ===== Trend Strength gauge (bull% | bear%) ===== */
+		private int _scanPct = 0;                // 0..100 (overall score)
 		private int _scanDir = 0;                // +1 up, -1 down
 		private const string _scanTag = "TS_GAUGE_TOPRIGHT";
 		private SimpleFont _scanFont;
@@ -184,7 +184,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 		private double _owTickTolEff = 2;         // effective breakout cushion in ticks (AUTO or Manual)
 		private int    _owCooldownEff = 1;        // effective cooldown bars (AUTO or Manual)
 		private int    _owPersistEff  = 1;        // effective hold-time bars (AUTO or Manual)
-		#region Signal Under Development
+		#region Scope Gating
 
 
 		// UI signature gating for "Waiting for" and "Bull/Bear Surge Forming"
@@ -438,7 +438,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 		public override string DisplayName { get { return Name; } }
 
 		[NinjaScriptProperty]
-		[Range(0, 20)]                                        // same pattern as your S3 gaps
+		[Range(0, 20)]
 		[Display(Name = "MaxWaitBars", GroupName = "01 • Wait Window", Order = 106, Description = "Bars allowed to wait after a divergence for a confirmation.")]
 		public int MaxWaitBars { get; set; } = 12;            // default = 12
 
@@ -587,7 +587,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				slope14    = slopeOut[idx];
 				choppiness = chopOut[idx];
 
-				// >>> sync the 1m Scanner's gauge inputs to the chosen BIP
+				// Sync the 1m Scanner's gauge inputs to the chosen BIP
 				_mRsi  = (usedVol[idx] == volBip300) ? rsiIndicator300[0] :
 				         (usedVol[idx] == volBip400) ? rsiIndicator400[0] : rsiIndicator500[0];
 				_mMacd = (usedVol[idx] == volBip300) ? macdIndicator300.Diff[0] :
@@ -691,7 +691,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			if (isVolume)
 			{
 				double scale = Math.Sqrt(300.0 / Pcur);  // sqrt(G/P)
-				// keep your minimum structural sanity
+				// Keep a minimum of 12 bars
 				int scaled(int v) { return Math.Max(12, (int)Math.Round(v * scale)); }
 
 				switch (mode)
@@ -760,7 +760,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				return false;
 
 			// 1-pole output series
-			var ss = AuSuperSmootherFilter35.SuperSmoother; // consistent with your Trend access elsewhere
+			var ss = AuSuperSmootherFilter35.SuperSmoother;
 
 			// "lag" = bars_ago; previous bar is "lag + 1"
 			bool upNow   = Close[lag]     >= ss[lag];
@@ -822,7 +822,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			if (EnableDotFlipS3 && absBar > s3BullDivAbs)
 			{
 				s3BullDivAbs  = absBar;
-				// S3 REDO: allow another flip attempt for this new div
+				// Allow another flip attempt for this new div
 				s3BullFired   = false;
 				s3BullFiredThisArm = false;
 				s3BullWaiting = true;
@@ -850,7 +850,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			if (EnableDotFlipS3 && absBar > s3BearDivAbs)
 			{
 				s3BearDivAbs  = absBar;
-				// S3 REDO: allow another flip attempt for this new div
+				// Allow another flip attempt for this new div
 				s3BearFired   = false;
 				s3BearFiredThisArm = false;
 				s3BearWaiting = true;
@@ -877,7 +877,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			return (lastBearDivSeenBar >= 0) && ((CurrentBar - lastBearDivSeenBar) <= lookback);
 		}
 
-        // Bull divergence check — EXACTLY swap `[i]` → `[barsAgo]`
+        // Bull divergence check
         private bool BullDivAt300(int s)
         {
             int p = s + 1;
@@ -916,7 +916,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 
             return bull_S1_14_35_A || bull_S1_28_35_B || bull_S1_42_35_C;
         }
-        // Bear divergence check — EXACTLY swap `[i]` → `[barsAgo]`
+        // Bear divergence check
         private bool BearDivAt300(int s)
         {
             int p = s + 1;
@@ -954,7 +954,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 
             return bear_S1_14_35_A || bear_S1_28_35_B || bear_S1_42_35_C;
         }
-        // Draw logic for Bull — keep your dynamic text lines at TOP-LEFT, then message
+        // Draw logic for Bull
         private void DrawBullDivLinesAt300(int s)
         {
             int p = s + 1;
@@ -1008,7 +1008,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
         }
-        // Draw logic for Bear — keep your dynamic text lines at TOP-LEFT, then message
+        // Draw logic for Bear
         private void DrawBearDivLinesAt300(int s)
         {
             int p = s + 1;
@@ -1060,7 +1060,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
             }
         }
-        // Bull divergence check for 400-volume BIP — EXACTLY swap `[i]` → `[barsAgo]`
+        // Bull divergence check for 400-volume BIP
         private bool BullDivAt400(int s)
         {
             int p = s + 1;
@@ -1099,7 +1099,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             return bull_S1_14_35_A || bull_S1_28_35_B || bull_S1_42_35_C;
         }
 
-        // Bear divergence check for 400-volume BIP — EXACTLY swap `[i]` → `[barsAgo]`
+        // Bear divergence check for 400-volume BIP
         private bool BearDivAt400(int s)
         {
             int p = s + 1;
@@ -1138,7 +1138,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             return bear_S1_14_35_A || bear_S1_28_35_B || bear_S1_42_35_C;
         }
 
-        // Draw logic for 400-volume BIP Bull — mirrors your current message+sound
+        // Draw logic for 400-volume BIP Bull
         private void DrawBullDivLinesAt400(int s)
         {
             Draw.Line(this, "Bull400_" + CurrentBar + "_" + s, true, Times[3][s], Lows[3][s], Times[3][0], Lows[3][0], Brushes.Green, DashStyleHelper.DashDot, 3);
@@ -1151,7 +1151,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
         }
 
-        // Draw logic for 400-volume BIP Bear — mirrors your current message+sound
+        // Draw logic for 400-volume BIP Bear
         private void DrawBearDivLinesAt400(int s)
         {
             Draw.Line(this, "Bear400_" + CurrentBar + "_" + s, true, Times[3][s], Highs[3][s], Times[3][0], Highs[3][0], Brushes.Red, DashStyleHelper.DashDot, 3);
@@ -1164,7 +1164,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
         }
 
-        // Bull divergence check for 500-volume BIP — EXACTLY swap `[i]` → `[barsAgo]`
+        // Bull divergence check for 500-volume BIP
         private bool BullDivAt500(int s)
         {
             int p = s + 1;
@@ -1203,7 +1203,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             return bull_S1_14_35_A || bull_S1_28_35_B || bull_S1_42_35_C;
         }
 
-        // Bear divergence check for 500-volume BIP — EXACTLY swap `[i]` → `[barsAgo]`
+        // Bear divergence check for 500-volume BIP
         private bool BearDivAt500(int s)
         {
             int p = s + 1;
@@ -1242,7 +1242,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             return bear_S1_14_35_A || bear_S1_28_35_B || bear_S1_42_35_C;
         }
 
-        // Draw logic for 500-volume BIP Bull — same look as your current code
+        // Draw logic for 500-volume BIP Bull
         private void DrawBullDivLinesAt500(int s)
         {
             Draw.Line(this, "Bull500_" + CurrentBar + "_" + s, true, Times[4][s], Lows[4][s], Times[4][0], Lows[4][0], Brushes.Green, DashStyleHelper.Dot, 3);
@@ -1255,7 +1255,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
         }
 
-        // Draw logic for 500-volume BIP Bear — same look as your current code
+        // Draw logic for 500-volume BIP Bear
         private void DrawBearDivLinesAt500(int s)
         {
             Draw.Line(this, "Bear500_" + CurrentBar + "_" + s, true, Times[4][s], Highs[4][s], Times[4][0], Highs[4][0], Brushes.Red, DashStyleHelper.Dot, 3);
@@ -1268,7 +1268,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
         }
 
-        // Bull divergence check — EXACTLY swap `[i]` → `[barsAgo]`
+        // Bull divergence check
         private bool BullDivAt(int s)
         {
             int p = s + 1;
@@ -1307,7 +1307,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             return bull_S1_14_35_A || bull_S1_28_35_B || bull_S1_42_35_C;
         }
 
-        // Bear divergence check — EXACTLY swap `[i]` → `[barsAgo]`
+        // Bear divergence check
         private bool BearDivAt(int s)
         {
             int p = s + 1;
@@ -1346,7 +1346,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             return bear_S1_14_35_A || bear_S1_28_35_B || bear_S1_42_35_C;
         }
 
-        // Draw logic for Bull — keep your dynamic text lines at TOP-LEFT, then message
+        // Draw logic for Bull
         private void DrawBullDivLinesAt(int s)
         {
             int p = s + 1;
@@ -1408,7 +1408,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             }
         }
 
-        // Draw logic for Bear — keep your dynamic text lines at TOP-LEFT, then message
+        // Draw logic for Bear
         private void DrawBearDivLinesAt(int s)
         {
             int p = s + 1;
@@ -1545,7 +1545,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				if (bp.BarsPeriodType == BarsPeriodType.Volume)
 				{
 					int P = Math.Max(1, bp.Value);
-					const int G = 300;                       // keep 300 as your reference
+					const int G = 300;                       // 300 is the reference
 					double scale = Math.Sqrt(G / (double)P);
 					return Math.Max(0.005, baseGate * scale);
 				}
@@ -1609,7 +1609,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 		#endregion
 
 		// ---------------------------------------
-		// Momentum Validation Gate (drop-in)
+		// Momentum Validation Gate
 		// ---------------------------------------
 		private bool IsBullSROkay()
 		{
@@ -2273,7 +2273,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			}
 		}
 		#region Pull Back - Dot & Flip
-		// ===================== After-divergence-only Dot flip (redo mode) =====================
+		// ===================== After-divergence-only Dot flip =====================
 		// ---- Utility: opposite dot on the previous bar, new dot now
 		private bool RedThenGreenDotNow()
 		{
@@ -2287,7 +2287,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			return (Dot35At(1) && Dot35BearAt(0));
 		}
 
-		// ===================== After-divergence-only Dot flip (reuse mode) =====================
+		// ===================== After-divergence-only Dot flip (S3) =====================
 
 		private bool S3_RedThenGreenDotNow() { return (CurrentBar >= 1 && Dot35BearAt(1) && Dot35At(0)); }
 		private bool S3_GreenThenRedDotNow() { return (CurrentBar >= 1 && Dot35At(1) && Dot35BearAt(0)); }
@@ -2441,7 +2441,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			// Momentum leg
 			bool momentumLeg = canTradeLong;
 
-			// TS leg = Trend Strength gate you already defined
+			// TS leg = the Trend Strength gate
 			bool tsLeg = (!UseTSFilter || !(_bullPct < MinBullPctForLong));
 
 			switch (ValidationModeSelection)
@@ -2624,13 +2624,12 @@ namespace NinjaTrader.NinjaScript.Indicators
 			// The order matters. The mode and the exported choppiness must be refreshed before
 			// UpdateAutoTrendGate sets canTradeLong/Short for this bar.
 			RunSRDetector();
-			// ==== 1m READY LINE (v6.9 — robust update visibility + new smoothing/hysteresis) ====
 			UpdateAutoTradingMode();
 			
 			UpdateAutoTrendGate();
 			
 			{
-				// ------------- GAUGE ANIMATION (v6.9) -------------
+				// ------------- GAUGE ANIMATION -------------
 				#region Trend Strength Gauge
 				if (CurrentBar < 202)
 				{
@@ -2709,7 +2708,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				if (pendingFlip == Trend.Down) pendingFlip = Trend.None;
 			}
 			#endregion
-			#region Debug Compute 
+			#region Scope Flips and Mode Label
 
 			// ---------------- Token timing (Bar-based) ----------------
 
@@ -2732,7 +2731,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 			}
 
 			UpdateTrendStateFromFlips();			
-			// === Auto Mode re-eval every bar (keep this) ===
+			// === Auto Mode re-eval every bar ===
 			if (SelectedMode != TradingMode.Autopilot)
 			{
 				autopilotSelectedMode = SelectedMode;
@@ -2793,8 +2792,8 @@ namespace NinjaTrader.NinjaScript.Indicators
 			#endregion TrendStream - Dots Helper
 			#region Enter - DotFlip S3
 
-			// ===================== After-divergence-only Dot flip (redo mode) — WAIT WINDOW =====================
-			// S3 REDO: allow up to MaxWaitBars after the S3 arm bar
+			// ===================== After-divergence-only Dot flip — WAIT WINDOW =====================
+			// S3: allow up to MaxWaitBars after the S3 arm bar
 			if (EnableDotFlipS3)
 			{
 				// gap window (bars) for the Dot side only
@@ -2872,7 +2871,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				}
 			}
 			#endregion
-			#region [TSE]
+			#region Trend State Message
 
 			// Both flags can never be true together, so at most one message and one bar colour
 			// applies.
@@ -3155,7 +3154,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 						isWaitingBull = false;
 		
 						// IMPORTANT: Do NOT reset lastBullDivBar to CurrentBar here.
-						// Let the actual divergence arriving from your detection code naturally reseed it.
+						// Let the actual divergence arriving from the detection code naturally reseed it.
 		
 						// Show a light informational message.
 						Draw.TextFixed(this, "RnS",

@@ -482,7 +482,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 			// primary series (BarsInProgress 0) drives decisions, so the 1-minute and volume
 			// series are only read, never processed on their own updates.
 			if (BarsInProgress != 0 || CurrentBars[0] < 100 || CurrentBars[1] < 100 || CurrentBars[2] < 100 || CurrentBars[3] < 100|| CurrentBars[4] < 100) return;
-			#region Trend Channel Section 1
+			#region Trend Channel Tuning
 // Auto pull knobs from live volatility (before SR/trend decisions)
 if (UseAutoOW)
 {
@@ -513,7 +513,7 @@ else
 			// The SR detector runs before the trend gate. It only draws and sets no trade gate.
 			RunSRDetector();
 			
-			#region AutoMoe 
+			#region Auto Mode
             UpdateAutoTradingBotMode();
 			#endregion
 
@@ -630,7 +630,7 @@ else
 				// ==== Update trend state right now (first instant a flip is confirmed) ====
 				UpdateTrendStateFromFlips();
 			#endregion
-			#region Display of AutoMo Mode
+			#region Display of Auto Mode
 			// Draw / refresh a display of the mode on chart (removes previous instance)
 			 if (SelectedMode != TradingBotMode.Autopilot)
 			{
@@ -756,7 +756,7 @@ else
 					}
 					if (pass)
 					{
-						// respect master filters (prevents firing against the trend when you turn filters on)
+						// respect master filters (prevents firing against the trend when the filters are on)
 						if ((UseTSFilter ? LongFiltersOK() : canTradeLong) && validTradingHour)
 						{
 							s3BullFired   = true;
@@ -799,7 +799,7 @@ else
 			}
 			}
 			#endregion
-			#region Trading Bot Section 4
+			#region Trend Message and Divergence Scan
 			if(canTradeLong)
 				{
 			Draw.TextFixed(this,"wave",PadTop(12) + "03: Bullish Pressure Leading the Move\n", TextPosition.TopLeft,Brushes.DeepSkyBlue,new NinjaTrader.Gui.Tools.SimpleFont("Arial", UiFontSize),Brushes.Transparent,Brushes.Transparent,0);
@@ -826,7 +826,7 @@ else
 				{
 					if (s < effectiveStart) continue;
 
-					// Call all your divergence detection and coloring methods
+					// Run every divergence detection and coloring method
 					if (BullDivAt(s)) DrawBullDivLinesAt(s);
 					if (BearDivAt(s)) DrawBearDivLinesAt(s);
 					if (BullDivAt300(s)) DrawBullDivLinesAt300(s);
@@ -936,7 +936,7 @@ else
 					{
 						int barssince = CurrentBar - lastBullDivBar;
 
-						// ---------- S3 INSERT (fires only while we're waiting) ----------
+						// ---------- S3 (fires only while we're waiting) ----------
 						if (EnableDotFlipS3 && !s3BullFiredThisArm && barssince <= EffectiveWaitBars())
 						{
 							if ((UseTSFilter ? LongFiltersOK() : canTradeLong) &&
@@ -989,7 +989,7 @@ else
 					{
 						int barssince = CurrentBar - lastBearDivBar;
 
-						// ---------- S3 INSERT ----------
+						// ---------- S3 ----------
 						if (EnableDotFlipS3 && !s3BearFiredThisArm && barssince <= EffectiveWaitBars())
 						{
 							if ((UseTSFilter ? ShortFiltersOK() : canTradeShort) &&
@@ -1040,17 +1040,17 @@ else
 					}
 				}
 				#endregion
-			#region Section 6 Validation
+			#region Validation as Entry
 
 			if(EnableValidationAsEntry)
 			{
-				// 1) Window is your “single shot” result — not gated anymore
+				// 1) Armed sides and their wait windows
 				bool isWaitBull  = isWaitingBull;
 				bool isWaitBear  = isWaitingBear;
 				bool bullWithinWindow = WithinWaitWindow(true);
 				bool bearWithinWindow = WithinWaitWindow(false);
 
-				// 2) Transition detectors (BAR-KILLER uses these instead of enter-on-close)
+				// 2) Transition detectors
 				bool bullWentTrue  = CurrentBar > 1 && prevCanLong  == false && canTradeLong  == true;   // canTrade* just became true
 				bool bearWentTrue  = CurrentBar > 1 && prevCanShort == false && canTradeShort == true;
 
@@ -1060,7 +1060,7 @@ else
 									 && !(_bullPct < MinBullPctForLong);  // TS just crossed into range
 				bool bearWentTrue2  = UseTSFilter && _prevBearPct < MinBearPctForShort 
 									 && !(_bearPct < MinBearPctForShort);
-				// 3) When a validation leg turns true, latch it by its own transition (bar-killer semantics)
+				// 3) When a validation leg turns true, latch it by its own transition
 				if (isWaitBull && bullWithinWindow)
 				{
 					if ( (UseValAsEntry_Opt1_CanTradeOnly || UseValAsEntry_Opt3_Both_LastLegWins)   &&  bullWentTrue ) bullLegA_MomentumValidated = true;
@@ -1198,7 +1198,7 @@ else
 		{
 			UpdateAutoTradingBotMode_AllVolumes_Median();
 		}
-        #region MOE(Median + Bias) Auto
+        #region Auto Mode (Median + Bias)
 		private double _mRsi = 50.0, _mChop = 50.0;
 		private void UpdateAutoTradingBotMode_AllVolumes_Median()
 		{
@@ -1258,7 +1258,7 @@ else
 					Math.Abs(Closes[bip][1] - Closes[bip][2]) < TickSize &&
 					Volumes[bip][0] < 10;
 
-				// --- Score this BIP using your same weights ---
+				// --- Score this BIP ---
 				int s = 0;
 
 				// choppiness weight
@@ -1337,18 +1337,18 @@ else
 			for (; medianIdx < usedCount; medianIdx++)
 				if (scores[medianIdx] == medianScore) break;
 
-			// Keep your original “key fields” in sync with the median BIP
+			// Keep the key fields in sync with the median BIP
 			volatility = vols[medianIdx];
 			slope14    = slopes[medianIdx];
 			choppiness = chops[medianIdx];
 
-			// Keep your indicator-wide bias values aligned to the chosen median BIP
+			// Keep the indicator-wide bias values aligned to the chosen median BIP
 			_mRsi  = rsis[medianIdx];
 			_mMacd = macds[medianIdx];
 			_mSlope= slopes[medianIdx];
 			_mChop = chops[medianIdx];
 
-			// (Re)compute a light bias using the same rule you use elsewhere:
+			// (Re)compute a light bias with the same rule as the indicator:
 			int bullPts = 0, bearPts = 0;
 			if (_mSlope > 0) bullPts++; else if (_mSlope < 0) bearPts++;
 			if (_mRsi   > 52.0) bullPts++; else if (_mRsi < 48.0) bearPts++;
@@ -1624,7 +1624,7 @@ else
 
 		#endregion
 		
-		#region DrawChangbvngeColor
+		#region Divergence Lines
 		//Bull Start=========================================
 				private bool BullDivAt300(int start)
 				{
@@ -2182,7 +2182,7 @@ else
 
             return gate;
 		}
-				#region BagMachine
+				#region Mode Gate per BIP
 				//  BarsInProgress : 2=300, 3=400, 4=500
 				private double ModeGateForBip(TradingBotMode m, int bip)
 				{
@@ -2221,18 +2221,18 @@ else
 			_owSinceFlip++;
 			
 
-			// --- 2) Candidate regime via SS35/SS9 (your filters) ---
+			// --- Candidate regime via SS35/SS9 ---
 			bool candUp    = Close[0] > AuSuperSmootherFilter35.SuperSmoother[0] && AuSuperSmootherFilter9.Trend[0] > 0;
 			bool candDn    = Close[0] < AuSuperSmootherFilter35.SuperSmoother[0] && AuSuperSmootherFilter9.Trend[0] < 0;
 
-			// --- 3) Breakout confirm: beat the actual swing with a tick cushion ---
+			// --- Breakout confirm: beat the actual swing with a tick cushion ---
 			bool brokeUp   = !double.IsNaN(_swingHigh) && Close[0] > _swingHigh + _owTickTolEff * TickSize;
 			bool brokeDown = !double.IsNaN(_swingLow)  && Close[0] < _swingLow  - _owTickTolEff * TickSize;
 
 			bool upOK      = candUp && brokeUp;
 			bool dnOK      = candDn && brokeDown;
 
-			// --- 4) Persistence before flip ---
+			// --- Persistence before flip ---
 			if (upOK)
 			{
 				// Consecutive qualifying bars build a signed streak. The streak restarts from zero
@@ -2252,7 +2252,7 @@ else
 			if (_owPersistOk >= _owPersistEff)   proposed = 1;
 			if (_owPersistOk <= -_owPersistEff)  proposed = -1;
 
-			// --- 5) Cooldown gate on flips ---
+			// --- Cooldown gate on flips ---
 			if (proposed != 0 && proposed != _owTrend && _owSinceFlip >= _owCooldownEff)
 			{
 				_owTrend    = proposed;
@@ -2264,7 +2264,7 @@ else
 				if (_owTrend == -1){ _swingHigh = High[0]; _swingHighBar = CurrentBar; }
 			}
 
-			// --- 6) Publish gates for consumers ---
+			// --- Publish gates for consumers ---
 			canTradeLong  = (_owTrend ==  1);
 			canTradeShort = (_owTrend == -1);
 		}
@@ -2403,7 +2403,7 @@ else
 									AuSuperSmootherFilter9.Trend[0] < 0 &&
 									_normEma < -(CurrentEnterGate() * 0.85);  // near exit-gate
 						}
-						#region AU Pulse Test
+						#region Dot & Cross Confirmation
 						private bool BullConfirmNow()
 						{   
 							if (!EnableDotCrossStrategy) return false;
@@ -2433,7 +2433,7 @@ else
 							}
 							if (candidateBar < 0) return false;                                        // validation not recent enough
 							if (UseTSFilter && _bullPct < MinBullPctForLong) return false;
-												return LongFiltersOK();                                                       // then your usual filters
+												return LongFiltersOK();                                                       // then the usual filters
 
 						}
 
@@ -2664,7 +2664,7 @@ else
         private bool RegimeDown() { return Close[0] < AuSuperSmootherFilter35.SuperSmoother[0] && AuSuperSmootherFilter9.Trend[0] < 0; }
 
         #endregion
-        #region Trading Bot Pass Through Label
+        #region Breakouts, Scope and Scoring
         private bool BrokeAboveSwing()
         {
             if (double.IsNaN(_swingHigh)) return false;
@@ -3015,7 +3015,7 @@ else
 				#endregion
 				#endregion
 				
-				#region All-in-one Validation Unseen Transition 
+				#region Validation Gates
 		   private bool ValidationGateLongSatisfiedNow()
 			{
 				// Base momentum gate
@@ -3064,7 +3064,7 @@ else
 				return (CurrentBar - seed) <= waitBars;
 			}
 			#endregion
-		#region (charts)
+		#region Wait and Tick Helpers
 		//S3 Timing of entry
 		private int EffectiveWaitBars()
 		{
@@ -3078,7 +3078,7 @@ else
         }
 		
 		#endregion
-		#region (UI)
+		#region UI Helpers
         private static string PadTop(int lines)
         {
             return new string('\n', Math.Max(0, lines));
@@ -3215,7 +3215,7 @@ else
 		{
 			double touch = isBuy ? GetSafeAskOrClose() : GetSafeBidOrClose();
 
-			// Use your parameter as the ceiling (e.g., 1–2 ticks)
+			// MaxPromotionSlippageTicks is the ceiling (e.g., 1–2 ticks)
 			int cap = Math.Max(0, MaxPromotionSlippageTicks);
 
 			if (isBuy)

@@ -356,7 +356,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region pattern_RedGreen
+        #region Wave_Micro_Trend
 
         #region OW_funcs
         /// <summary>
@@ -531,9 +531,9 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #endregion
 
-        #region Symmetrical_swings
+        #region Swings_And_Regime
 
-        #region OW_funcs2
+        #region OW_pivots
         /// <summary>
         /// A one-bar pivot: the high one bar ago is strictly above both neighbours. Equal highs do
         /// not form a pivot. At least len+2 bars must exist so High[len+1] can be read.
@@ -591,9 +591,9 @@ namespace NinjaTrader.NinjaScript.Strategies
         #endregion
         #endregion
 
-        #region MomentumWave_dispatch_dots
+        #region Divergence_Window_And_Dots
 
-        #region SpecialCase_FaultyTimeAlignment
+        #region Divergence_Window_By_Mode
         // On volume series the scan window is scaled by the bar size relative to a 300-volume anchorVolume;
         // other bar types use the fixed table.
         private int GetDivergenceStartByMode()
@@ -754,9 +754,9 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #endregion
 
-        #region Momentum_codeblock
+        #region Divergence
 
-        #region OW_Divergence_codeblock
+        #region Divergence_Arming
         /// <summary>
         /// Arms the bull wait window for a divergence found barsAgo bars back. absBar is the bar
         /// index of that divergence. Only a strictly newer divergence may re-arm, so the same
@@ -829,7 +829,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region Bull_Divergence_300_400_500_series_stoch_BIP_funcs
+        #region Divergence_300_volume
         /// <summary>
         /// A bull divergence on the 300-volume series at lag s. For each of three stochastics, all
         /// of these must hold: K crossed above D between lags s+1 and s, both were below 20 at s, D
@@ -1055,7 +1055,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region Bull_Divergence_300_400_500_series_stoch_SIP_funcs
+        #region Divergence_400_volume
         private bool BullDivAt400(int s)
         {
             var p = s + 1;
@@ -1146,7 +1146,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region Bull_Divergence_300_400_500_series_stoch_TIP_funcs
+        #region Divergence_500_volume
         private bool BullDivAt500(int s)
         {
             var p = s + 1;
@@ -1234,7 +1234,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region Bull_Divergence_closedata_series_stoch
+        #region Divergence_primary_series
         /// <summary>
         /// The same divergence rule on the primary series' stochastics (14, 28 and 42 periods).
         /// </summary>
@@ -1437,7 +1437,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #endregion
 
-        #region POINT_GATE_PASS_CONFIRM
+        #region SR_Gates_And_Sniper_Scope
 
         private bool IsBullSROkay() {return true; }
 
@@ -1580,7 +1580,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region NormEMA_Confirmed_trends
+        #region Autopilot_Fields
 
         private TrendPhase _phase = TrendPhase.Flat;
 
@@ -1595,9 +1595,9 @@ namespace NinjaTrader.NinjaScript.Strategies
         private bool reentryActiveBear;
      #endregion
 
-        #region SnipersScope_Bull_Bear
+        #region Dot_Cross_And_Entry_Actions
 
-        #region TrendSetup_StructureBreakBreakOut_defines_IsComming
+        #region Dot_Cross_Validation
 
         private void UpdateDotCrossEvents()
         {
@@ -1698,10 +1698,10 @@ namespace NinjaTrader.NinjaScript.Strategies
             // The target and stop markers use the same tick math as the bracket. Convert.ToInt32
             // rounds halves to even. Example: StopLoss 50, ratio 1.0 → the target line is 50 ticks
             // above the close, and the label is 2 ticks above that.
-            Draw.Text(this, $"{CurrentBars[0]} Text_211221281509", $"               Target", 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio + 2) * TickSize, Brushes.Blue); // 0 = no offset
+            Draw.Text(this, $"{CurrentBars[0]} Text_211221281509", $"               Target", 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio + 2) * TickSize, Brushes.Blue);
             Draw.Line(this, $"{CurrentBars[0]} Line_211221281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Red, DashStyleHelper.Dash, 4);
-            Draw.Line(this, $"{CurrentBars[0]} Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);// 0 = no offset
-            Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", $"{SigBuyLmt}", 0, Low[0] - 14 * TickSize, Brushes.Yellow);// 0 = no offset
+            Draw.Line(this, $"{CurrentBars[0]} Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);
+            Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", $"{SigBuyLmt}", 0, Low[0] - 14 * TickSize, Brushes.Yellow);
             Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
             Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
         }
@@ -1721,18 +1721,18 @@ namespace NinjaTrader.NinjaScript.Strategies
              Brushes.Transparent, Brushes.Transparent, 0);
             PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 
-            Draw.Text(this, $"{CurrentBars[0]} Text_2211235422291509", $"               Target", 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio - 2) * TickSize, Brushes.Blue); // 0 = no offset
+            Draw.Text(this, $"{CurrentBars[0]} Text_2211235422291509", $"               Target", 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio - 2) * TickSize, Brushes.Blue);
             Draw.Line(this, $"{CurrentBars[0]} Line_2222235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Green, DashStyleHelper.Dash, 4);
-            Draw.Line(this, $"{CurrentBars[0]} Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);// 0 = no offset
-            Draw.Text(this, $"{CurrentBars[0]} Text_2244235422291509", "SELL", 0, High[0] + 14 * TickSize, Brushes.Yellow);// 0 = no offset
+            Draw.Line(this, $"{CurrentBars[0]} Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);
+            Draw.Text(this, $"{CurrentBars[0]} Text_2244235422291509", "SELL", 0, High[0] + 14 * TickSize, Brushes.Yellow);
             Draw.Line(this, $"{CurrentBars[0]} Line_2223424235422291509", false, 4, Close[0] + StopLoss * TickSize, -4, Close[0] + StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
             Draw.Line(this, $"{CurrentBars[0]} Line_20924243235222491509", false, 4, Close[0] + StopLoss * TickSize, -4, Close[0] + StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
         }
 
         #endregion
 
-        #region PlayScope_Bull_Bear
-        #region PLAY2 breaker_filled_GII
+        #region Dot_Flip_And_Filters
+        #region Dot_Flip_With_Gap
 
         /// <summary>
         /// Bull pullback pattern: a bear dot exactly k+1 bars ago and a bull dot on this bar. k = 0
@@ -1829,9 +1829,9 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #endregion
 
-        #region AtomV2_Structure_Matrix_Debug_EOS
+        #region Helpers_And_Orders
 
- #region EOS_perimiter_DCC
+ #region Helpers
   /// <summary>
   /// A run of newline characters. Each caller pads by a different count so the fixed top-left
   /// prompts stack instead of overlapping.
@@ -1863,9 +1863,9 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #endregion
 
-        #region SMC_Bot
+        #region Order_Management
 
-        #region S3_EntryFunction
+        #region Entry_Requests
         /// <summary>
         /// Only one entry may be in play: no new limit is sent while a position is open or a buy
         /// limit is still working. The last requested price is stored as the ceiling for chasing.
@@ -1903,7 +1903,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region OrderManager_MarkupMark-down
+        #region Pending_Entries
         /// <summary>
         /// Runs the working entry limits once per call. It counts the bars each order has been
         /// working, moves it toward the market in real time, and cancels it after
@@ -1970,7 +1970,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region Our_Math_Solver_Price_Anchors
+        #region Price_Helpers
         /// <summary>
         /// Real time inside the Strategy Analyzer still counts as not live, so chasing is never
         /// simulated during optimization.
@@ -2009,7 +2009,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region Our_Math_Market_Orders
+        #region Promotion_Price
         /// <summary>
         /// Builds a marketable limit for a promoted entry: the current touch plus or minus the
         /// slippage cap. Example: ask 4500.00, tick 0.25, cap 2 → buy limit 4500.50. A cap of 0
@@ -2030,7 +2030,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         }
         #endregion
 
-        #region Exchange_FLAGS_LANG
+        #region Order_Updates
         protected override void OnOrderUpdate(Order order,
                                               double limitPrice, double stopPrice,
                                               int quantity, int filled, double averageFillPrice,
@@ -2096,7 +2096,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #endregion
 
-        #region Chart_and_Data_Setup_Unique_Options
+        #region Lifecycle
 
         private int lastBullDotBar = -1;
         private int lastBearDotBar = -1;
@@ -2143,7 +2143,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 // Each optimizer pass gets a fresh instance, so the many field initializers act as
                 // a reset between passes.
                 IsInstantiatedOnEachOptimizationIteration = true;
-                #region logictables
+                #region Defaults
                 Gross_Profit = 0;
                 StopLoss = 50;
                 StopLoss_To_Profit_Target_Ratio = 1.0;
@@ -2846,7 +2846,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             prevCanShort = canTradeShort;
         }
 
-        #region MTP_PeriodicTable
+        #region Series_And_Gate_Fields
         private const int volBip300 = 2;
         private const int volBip400 = 3;
         private const int volBip500 = 4;
@@ -2872,10 +2872,10 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #endregion
 
-        #region Chart_Setup_Core
+        #region Chart_Fields
 
-        #region Orchestrate&Validation
-        #region UI_Visual_Setup_Globals
+        #region Gauge_And_Latch_Fields
+        #region Gauge_Fields
         private const string _scanTag = "TS_GAUGE_TOPRIGHT";
         private NinjaTrader.Gui.Tools.SimpleFont _scanFont;
         private int _bullPct = 0;
@@ -2904,7 +2904,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         public bool EnableOppositeDotAssist = false;
         #endregion
 
-        #region ChartAndDATA_field_indicators
+        #region Indicator_Fields
         private Indicators.AuSuperSmootherFilter AuSuperSmootherFilter9, AuSuperSmootherFilter35;
 
         private Indicators.Stochastics Stochastics1, Stochastics2, Stochastics3;
@@ -2929,7 +2929,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         public int UiFontSize { get; set; } = 13;    // Chart UI text size (SimpleFont)
         #endregion
 
-        #region MomentumWave_MetricFilters_Wait
+        #region Wait_Window
         [NinjaScriptProperty]
         [Range(0, 20)]
         [Display(Name = "MaxWaitBars", GroupName = "01 • Wait Window", Order = 106, Description = "Bars allowed to wait after a divergence for a confirmation.")]
@@ -2950,11 +2950,11 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #region DrametroBotOptimizer
 
-        #region DELIVERY_REST_DEFAULT_MODE
+        #region Entry_Score_Threshold
         public double EntryScoreThreshold = 2.20;
         #endregion
 
-        #region Highlow&Scale_Fields
+        #region Daily_PnL_And_Gate_Fields
         private double Gross_Profit;
         private double Net_Profit;
         private bool OkToTrade;
@@ -2974,7 +2974,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #region AutoPilot_Filters
 
-        #region AutoPilot_CODEblock
+        #region AutoPilot_Fields
         private double[] trendEmaByBip;
         private ADX adx1m;
         private EMA ema1m50;
@@ -2982,7 +2982,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         private double _emaNormGate = 0.0;
 
-        #region ModeTip_Codeblocks
+        #region Risk_Parameters
         public double StopAtrX = 0.9;
         public double TargetR = 1.2;
         public double BreakEvenAtR = 0.6;
@@ -3048,7 +3048,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         private int _lastScopeBullBar = -1;
         private int _lastScopeBearBar = -1;
 
-        #region ui_debug
+        #region Arming_Fields
 
         private int tlsBullArmBar = -1;
         private int tlsBearArmBar = -1;
@@ -3079,7 +3079,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         #endregion
         #endregion
 
-        #region Data_Frame
+        #region Arm_Bars
 
      #region Validation_Strategies_fields
         private int bullArmFlipBar = -1;
@@ -3094,10 +3094,10 @@ namespace NinjaTrader.NinjaScript.Strategies
         private int bearValSeedBar = -1;
         #endregion
         #endregion
-#region EOD
-        #region ENDDATASTREAM_MODE_AutoMode_RegimeSwitcher
+#region Auto_Mode_And_Zones
+        #region AutoMode_RegimeSwitcher
 
-        #region Pseudo_MarketEngine
+        #region AutoMode_Median
 
         private void UpdateAutoTradingBotOptimizerMode()
         {
@@ -3135,7 +3135,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 var rsi = (bip == volBip400) ? rsiIndicator400[0] : (bip == volBip500) ? rsiIndicator500[0] : rsiIndicator300[0];
                 var macdDiff = (bip == volBip400) ? macdIndicator400.Diff[0] : (bip == volBip500) ? macdIndicator500.Diff[0] : macdIndicator300.Diff[0];
 
-                #region ADX_Pick_Trend_Diff
+                #region Choppiness_And_Score
                 double sumTR = 0, hi = Highs[bip][0], lo = Lows[bip][0];
                 for (int i = 0; i < 14; i++)
                 {
@@ -3235,8 +3235,8 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         private double _mRsi = 50.0, _mChop = 50.0;
 
-        #region SwingFlow
-        #region SrZones_and_Markings_Rev3
+        #region Support_Resistance
+        #region SrZones_and_Markings
         /// <summary>
         /// Looks for support on the one-minute series. The key level is the lowest low of up to 101
         /// bars, and a zone is drawn at the bar of its third touch within one tick that closed
