@@ -462,34 +462,34 @@ namespace NinjaTrader.NinjaScript.Indicators
 		/// </summary>
 		private void UpdateAutoTradingMode_AllVolumes_Median()
 		{
-			int[] vols = new int[] { volBip300, volBip400, volBip500 };
+			int[] bips = new int[] { volBip300, volBip400, volBip500 };
 
 			// metrics per BIP
-			int[] scores = new int[vols.Length];
-			bool[] validLow = new bool[vols.Length];
-			int[] usedVol = new int[vols.Length];
-			double[] volOut = new double[vols.Length];
-			double[] slopeOut = new double[vols.Length];
-			double[] chopOut = new double[vols.Length];
+			int[] scores = new int[bips.Length];
+			bool[] validLow = new bool[bips.Length];
+			int[] bipsUsed = new int[bips.Length];
+			double[] vols = new double[bips.Length];
+			double[] slopes = new double[bips.Length];
+			double[] chops = new double[bips.Length];
 
 			// dynamic size
 			int count = 0;
 
 			// local calc configs
 			int atrPeriod = 14;
-			int vwapPeriod = 34;
+			int stdDevPeriod = 34;
 
 			// A BIP is skipped, rather than scored as 0, when it is missing or too short, so count
 			// may end up 1 or 2.
-			for (int i = 0; i < vols.Length; i++)
+			for (int i = 0; i < bips.Length; i++)
 			{
-				int bip = vols[i];
+				int bip = bips[i];
 				if (bip >= BarsArray.Length) continue;
-				if (CurrentBars[bip] < vwapPeriod + 1) continue;
+				if (CurrentBars[bip] < stdDevPeriod + 1) continue;
 
 				// These locals shadow the fields of the same name. The fields are assigned only
 				// from the median row further down.
-				double volatility = StdDev(Closes[bip], vwapPeriod)[0];
+				double volatility = StdDev(Closes[bip], stdDevPeriod)[0];
 				double slope14    = LinRegSlope(Closes[bip], 14)[0];
 				double rsi        = (bip == volBip400) ? rsiIndicator400[0] :
 				                    (bip == volBip500) ? rsiIndicator500[0] : rsiIndicator300[0];
@@ -525,7 +525,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				int score = 0;
 				if (chop < 45)  score += 2; else if (chop > 65) score -= 2;
 
-				double avgVol = SMA(StdDev(Closes[bip], vwapPeriod), 20)[0];
+				double avgVol = SMA(StdDev(Closes[bip], stdDevPeriod), 20)[0];
 				if (volatility > 1.15 * avgVol)               score += 1;
 
 				if      (slope14 > 0.02)  score += 2;
@@ -544,10 +544,10 @@ namespace NinjaTrader.NinjaScript.Indicators
 				// store
 				scores[count]   = score;
 				validLow[count] = isLowVol;
-				usedVol[count]  = bip;
-				volOut[count]   = volatility;
-				slopeOut[count] = slope14;
-				chopOut[count]  = chop;
+				bipsUsed[count]  = bip;
+				vols[count]   = volatility;
+				slopes[count] = slope14;
+				chops[count]  = chop;
 				count++;
 			}
 
@@ -583,15 +583,15 @@ namespace NinjaTrader.NinjaScript.Indicators
 				// exists.
 				for (; idx < count; idx++) if (scores[idx] == median) break;
 
-				volatility = volOut[idx];
-				slope14    = slopeOut[idx];
-				choppiness = chopOut[idx];
+				volatility = vols[idx];
+				slope14    = slopes[idx];
+				choppiness = chops[idx];
 
 				// Sync the 1m Scanner's gauge inputs to the chosen BIP
-				_mRsi  = (usedVol[idx] == volBip300) ? rsiIndicator300[0] :
-				         (usedVol[idx] == volBip400) ? rsiIndicator400[0] : rsiIndicator500[0];
-				_mMacd = (usedVol[idx] == volBip300) ? macdIndicator300.Diff[0] :
-				         (usedVol[idx] == volBip400) ? macdIndicator400.Diff[0] : macdIndicator500.Diff[0];
+				_mRsi  = (bipsUsed[idx] == volBip300) ? rsiIndicator300[0] :
+				         (bipsUsed[idx] == volBip400) ? rsiIndicator400[0] : rsiIndicator500[0];
+				_mMacd = (bipsUsed[idx] == volBip300) ? macdIndicator300.Diff[0] :
+				         (bipsUsed[idx] == volBip400) ? macdIndicator400.Diff[0] : macdIndicator500.Diff[0];
 				_mSlope= slope14;
 				_mChop = choppiness;
 

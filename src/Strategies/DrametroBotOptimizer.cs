@@ -280,18 +280,19 @@ namespace NinjaTrader.NinjaScript.Strategies
             UpdateDotCrossEvents();
             UpdateDotCrossValidations();
 
-            int n = FirstCandleMaxDistance;
-            int idx = -1;
+            int maxBarsAway = FirstCandleMaxDistance;
+            int candidateBar = -1;
 
-            // Only validations 0..n bars old count; a negative age would mean a future bar. idx
-            // keeps the older of the two qualifying validations, but only its presence is used.
-            if (bullValidationBar_S1 >= 0 && (CurrentBar - bullValidationBar_S1) >= 0 && (CurrentBar - bullValidationBar_S1) <= n)
-                idx = (idx < 0) ? bullValidationBar_S1 : Math.Min(idx, bullValidationBar_S1);
+            // Only validations 0..maxBarsAway bars old count; a negative age would mean a future
+            // bar. candidateBar keeps the older of the two qualifying validations, but only its
+            // presence is used.
+            if (bullValidationBar_S1 >= 0 && (CurrentBar - bullValidationBar_S1) >= 0 && (CurrentBar - bullValidationBar_S1) <= maxBarsAway)
+                candidateBar = (candidateBar < 0) ? bullValidationBar_S1 : Math.Min(candidateBar, bullValidationBar_S1);
 
-            if (bullValidationBar_S2 >= 0 && (CurrentBar - bullValidationBar_S2) >= 0 && (CurrentBar - bullValidationBar_S2) <= n)
-                idx = (idx < 0) ? bullValidationBar_S2 : Math.Min(idx, bullValidationBar_S2);
+            if (bullValidationBar_S2 >= 0 && (CurrentBar - bullValidationBar_S2) >= 0 && (CurrentBar - bullValidationBar_S2) <= maxBarsAway)
+                candidateBar = (candidateBar < 0) ? bullValidationBar_S2 : Math.Min(candidateBar, bullValidationBar_S2);
 
-            if (idx < 0)
+            if (candidateBar < 0)
               return false;
 
             // The trend-strength filter is also inside LongFiltersOK, so this check runs twice.
@@ -314,16 +315,16 @@ namespace NinjaTrader.NinjaScript.Strategies
             UpdateDotCrossEvents();
             UpdateDotCrossValidations();
 
-            int n = FirstCandleMaxDistance;
-            int idx = -1;
+            int maxBarsAway = FirstCandleMaxDistance;
+            int candidateBar = -1;
 
-            if (bearValidationBar_S1 >= 0 && (CurrentBar - bearValidationBar_S1) >= 0 && (CurrentBar - bearValidationBar_S1) <= n)
-                idx = (idx < 0) ? bearValidationBar_S1 : Math.Min(idx, bearValidationBar_S1);
+            if (bearValidationBar_S1 >= 0 && (CurrentBar - bearValidationBar_S1) >= 0 && (CurrentBar - bearValidationBar_S1) <= maxBarsAway)
+                candidateBar = (candidateBar < 0) ? bearValidationBar_S1 : Math.Min(candidateBar, bearValidationBar_S1);
 
-            if (bearValidationBar_S2 >= 0 && (CurrentBar - bearValidationBar_S2) >= 0 && (CurrentBar - bearValidationBar_S2) <= n)
-                idx = (idx < 0) ? bearValidationBar_S2 : Math.Min(idx, bearValidationBar_S2);
+            if (bearValidationBar_S2 >= 0 && (CurrentBar - bearValidationBar_S2) >= 0 && (CurrentBar - bearValidationBar_S2) <= maxBarsAway)
+                candidateBar = (candidateBar < 0) ? bearValidationBar_S2 : Math.Min(candidateBar, bearValidationBar_S2);
 
-            if (idx < 0)
+            if (candidateBar < 0)
                return false;
 
             if (UseTSFilter && (_bearPct < MinBearPctForShort))
