@@ -557,8 +557,7 @@ else
 			// Example: 4 bull and 1 bear gives 80%. A LinReg slope of exactly 0 casts no vote, so
 			// bull% + bear% can be below 100.
 			_scanPct = (int)Math.Round(strengthBars * 100.0 / 5.0);
-				int curDir  = curBull > curBear ?  1 : curBear > curBull ? -1 : 0;
-				_scanDir = curDir;
+				_scanDir = curBull > curBear ?  1 : curBear > curBull ? -1 : 0;
 
 				// Store previous values for next bar comparison
 				int prevBull = _bullPct;
