@@ -2774,8 +2774,6 @@ else
 		    bool resistanceFound = false;
 		
 		    //------------------ 1) PRICE‑TOUCH DETECTION ------------------//
-		    double tick = TickSize;
-		
 		    // SUPPORT: Look for multiple bars touching the same low, with at least p touches
 		    for (int p = 3; p <= 50; p++)
 		    {
@@ -2788,7 +2786,7 @@ else
 		        for (int i = 0; i <= maxLook; i++)
 		        {
 		            // If this bar's low is within 1 tick of levelLow AND its close is strictly above levelLow, count it as a touch
-		            if (Math.Abs(Lows[1][i] - levelLow) <= tick && Closes[1][i] > levelLow)
+		            if (Math.Abs(Lows[1][i] - levelLow) <= TickSize && Closes[1][i] > levelLow)
 		            {
 		                touches++;
 		                if (touches == p)
@@ -2820,7 +2818,7 @@ else
 		            for (int i = 0; i <= maxLook; i++)
 		            {
 		                // If this bar's high is within 1 tick of levelHigh AND its close is strictly below levelHigh, count it as a touch
-		                if (Math.Abs(Highs[1][i] - levelHigh) <= tick && Closes[1][i] < levelHigh)
+		                if (Math.Abs(Highs[1][i] - levelHigh) <= TickSize && Closes[1][i] < levelHigh)
 		                {
 		                    touches++;
 		                    if (touches == p)

@@ -1699,10 +1699,10 @@ namespace NinjaTrader.NinjaScript.Strategies
             // The target and stop markers use the same tick math as the bracket. Convert.ToInt32
             // rounds halves to even. Example: StopLoss 50, ratio 1.0 → the target line is 50 ticks
             // above the close, and the label is 2 ticks above that.
-            Draw.Text(this, $"{CurrentBars[0]} Text_211221281509", $"               Target", 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio + 2) * TickSize, Brushes.Blue);
+            Draw.Text(this, $"{CurrentBars[0]} Text_211221281509", "               Target", 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio + 2) * TickSize, Brushes.Blue);
             Draw.Line(this, $"{CurrentBars[0]} Line_211221281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Red, DashStyleHelper.Dash, 4);
             Draw.Line(this, $"{CurrentBars[0]} Line_211331281509", false, 0, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);
-            Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", $"{SigBuyLmt}", 0, Low[0] - 14 * TickSize, Brushes.Yellow);
+            Draw.Text(this, $"{CurrentBars[0]} Text_211441281509", SigBuyLmt, 0, Low[0] - 14 * TickSize, Brushes.Yellow);
             Draw.Line(this, $"{CurrentBars[0]} Line_22242441281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Yellow, DashStyleHelper.Dash, 4);
             Draw.Line(this, $"{CurrentBars[0]} Line_22092423421281509", false, 4, Close[0] - StopLoss * TickSize, -4, Close[0] - StopLoss * TickSize, Brushes.Red, DashStyleHelper.DashDot, 2);
         }
@@ -1722,7 +1722,7 @@ namespace NinjaTrader.NinjaScript.Strategies
              Brushes.Transparent, Brushes.Transparent, 0);
             PlaySound(@"C:\Program Files\NinjaTrader 8\sounds\12-Gauge-Pump-Action-Shotgun-Close-Gunshot-A-www.fesliyanstudios.com.wav");
 
-            Draw.Text(this, $"{CurrentBars[0]} Text_2211235422291509", $"               Target", 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio - 2) * TickSize, Brushes.Blue);
+            Draw.Text(this, $"{CurrentBars[0]} Text_2211235422291509", "               Target", 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio - 2) * TickSize, Brushes.Blue);
             Draw.Line(this, $"{CurrentBars[0]} Line_2222235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.Green, DashStyleHelper.Dash, 4);
             Draw.Line(this, $"{CurrentBars[0]} Line_2233235422291509", false, 0, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, -14, Close[0] + Convert.ToInt32(-StopLoss * StopLoss_To_Profit_Target_Ratio) * TickSize, Brushes.White, DashStyleHelper.DashDot, 2);
             Draw.Text(this, $"{CurrentBars[0]} Text_2244235422291509", "SELL", 0, High[0] + 14 * TickSize, Brushes.Yellow);
@@ -3252,7 +3252,6 @@ namespace NinjaTrader.NinjaScript.Strategies
             int searchDepth = Math.Min(100, CurrentBars[1] - 1);
             if (searchDepth < OW_RANGE_LOOK) return; // Not enough data
 
-            double tickSize = TickSize;
             bool zonesCreated = false;
 
             // Support detection
@@ -3267,19 +3266,19 @@ namespace NinjaTrader.NinjaScript.Strategies
                 int validCount = 0;
                 for (int i = 0; i <= searchDepth; i++)
                 {
-                    if (Math.Abs(Lows[1][i] - keyLevel) <= tickSize && Closes[1][i] > keyLevel)
+                    if (Math.Abs(Lows[1][i] - keyLevel) <= TickSize && Closes[1][i] > keyLevel)
                     {
                         validCount++;
                         if (validCount == targetCount)
                         {
                             zonesCreated = true;
                             int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
-                            Draw.Text(this, $"Sup{targetCount}_{CurrentBar}", "", labelBarIndex, keyLevel - 5 * tickSize, Brushes.LimeGreen);
-                            Draw.Rectangle(this, $"SupZone{targetCount}_{CurrentBar}", false, labelBarIndex, keyLevel - 2 * tickSize, -32, keyLevel + 2 * tickSize, Brushes.DarkGreen, Brushes.Transparent, 20);
+                            Draw.Text(this, $"Sup{targetCount}_{CurrentBar}", "", labelBarIndex, keyLevel - 5 * TickSize, Brushes.LimeGreen);
+                            Draw.Rectangle(this, $"SupZone{targetCount}_{CurrentBar}", false, labelBarIndex, keyLevel - 2 * TickSize, -32, keyLevel + 2 * TickSize, Brushes.DarkGreen, Brushes.Transparent, 20);
 
                             Draw.TextFixed(
                                 this, "MainAlert",
-                                PadTop(4) + $"01: Support Zone Detected \nExpect a Bounce or Buying Pressure Incoming \n",
+                                PadTop(4) + "01: Support Zone Detected \nExpect a Bounce or Buying Pressure Incoming \n",
                                 NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, System.Windows.Media.Brushes.DeepSkyBlue, new SimpleFont("Arial", UiFontSize),
                                 Brushes.Transparent, Brushes.Transparent, 0);
                             break;
@@ -3301,19 +3300,19 @@ namespace NinjaTrader.NinjaScript.Strategies
                     int validCount = 0;
                     for (int i = 0; i <= searchDepth; i++)
                     {
-                        if (Math.Abs(Highs[1][i] - keyLevel) <= tickSize && Closes[1][i] < keyLevel)
+                        if (Math.Abs(Highs[1][i] - keyLevel) <= TickSize && Closes[1][i] < keyLevel)
                         {
                             validCount++;
                             if (validCount == targetCount)
                             {
                                 zonesCreated = true;
                                 int labelBarIndex = CurrentBar - BarsArray[0].GetBar(Times[1][i]);
-                                Draw.Text(this, $"Res{targetCount}_{CurrentBar}", "", labelBarIndex, keyLevel + 5 * tickSize, Brushes.Pink);
-                                Draw.Rectangle(this, $"ResZone{targetCount}_{CurrentBar}", false, labelBarIndex, keyLevel + 2 * tickSize, -32, keyLevel - 2 * tickSize, Brushes.DarkRed, Brushes.Transparent, 20);
+                                Draw.Text(this, $"Res{targetCount}_{CurrentBar}", "", labelBarIndex, keyLevel + 5 * TickSize, Brushes.Pink);
+                                Draw.Rectangle(this, $"ResZone{targetCount}_{CurrentBar}", false, labelBarIndex, keyLevel + 2 * TickSize, -32, keyLevel - 2 * TickSize, Brushes.DarkRed, Brushes.Transparent, 20);
 
                                 Draw.TextFixed(
                                     this, "MainAlert",
-                                    PadTop(4) + $"01: Resistance Zone Detected \nExpect a Pullback or Selling Pressure Incoming \n",
+                                    PadTop(4) + "01: Resistance Zone Detected \nExpect a Pullback or Selling Pressure Incoming \n",
                                     NinjaTrader.NinjaScript.DrawingTools.TextPosition.TopLeft, System.Windows.Media.Brushes.DeepPink, new SimpleFont("Arial", UiFontSize),
                                     Brushes.Transparent, Brushes.Transparent, 0);
                                 break;
