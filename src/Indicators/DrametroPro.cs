@@ -2132,7 +2132,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 
 			return Math.Max(1.6, thr);
 		}		
-		#endregion region Scoring + Dynamic Threshold + Awareness
+		#endregion Scoring + Dynamic Threshold + Awareness
 		#endregion
 
 		#region Identifying TL/SR
@@ -2407,9 +2407,9 @@ namespace NinjaTrader.NinjaScript.Indicators
 			// Opposite (green) dot k+1 bars ago, red dot now
 			return (Dot35At(p) && Dot35BearAt(0));
 		}
-		#endregion Pull Back- Flip
+		#endregion Pull Back - Dot & Flip
 		
-		#endregion Dot - RedGreen - Logic
+		#endregion Pull - Validation Logic
         #region Helpers
 		private bool LongFiltersOK()
 		{
@@ -2708,7 +2708,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				if (pendingFlip == Trend.Down) pendingFlip = Trend.None;
 			}
 			#endregion
-			#region Scope Flips and Mode Label
+			#region Signals and Message Updates
 
 			// ---------------- Token timing (Bar-based) ----------------
 
@@ -2789,7 +2789,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 					Draw.Rectangle(this, "Rect_SS9BearSmall_" + CurrentBar,		false, 0, High[0] + 4*TickSize, 0, High[0] - 4*TickSize,   Brushes.DarkRed,   Brushes.DarkRed,    1);
 				}
 			}
-			#endregion TrendStream - Dots Helper
+			#endregion Trend Stream - Dots & SuperSmoother Helper
 			#region Enter - DotFlip S3
 
 			// ===================== After-divergence-only Dot flip — WAIT WINDOW =====================
@@ -3251,7 +3251,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 				}
 				}
 			}
-			#endregion State Change - Message Updates
+			#endregion Signals and Message Updates
 			#region Validation as an Entry
 			// ================================
 			// DUAL-FIRE VALIDATION STRATEGY #3 (one-shot per arm)
@@ -3337,7 +3337,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 					}
 				}
 			}
-			#endregion Continue Message Updates
+			#endregion Validation as an Entry
 			#region Exit Alert
 			// ---------- Exit/Flatten Alerts (on Text BIP) ----------
 			if (EnableExitAlerts && CurrentBar > 0)

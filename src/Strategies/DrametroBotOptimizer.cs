@@ -592,7 +592,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         #endregion
         #endregion
 
-        #region Divergence_Window_And_Dots
+        #region Signal_Engine
 
         #region Divergence_Window_By_Mode
         // On volume series the scan window is scaled by the bar size relative to a 300-volume anchorVolume;
@@ -1596,9 +1596,9 @@ namespace NinjaTrader.NinjaScript.Strategies
         private bool reentryActiveBear;
      #endregion
 
-        #region Dot_Cross_And_Entry_Actions
+        #region Entries_And_Lifecycle
 
-        #region Dot_Cross_Validation
+        #region Dot_Cross_And_Entry_Actions
 
         private void UpdateDotCrossEvents()
         {
@@ -1830,7 +1830,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         #endregion
 
-        #region Helpers_And_Orders
+        #region Helpers_Orders_And_Fields
 
  #region Helpers
   /// <summary>
