@@ -2641,7 +2641,8 @@ namespace NinjaTrader.NinjaScript.Indicators
 				{
 				int bullVotes = 0, bearVotes = 0;
 				// Five votes: slopes of LinReg 200/100/50, close against SS35, and the SS9 Trend
-				// sign. A flat slope gives neither side a vote, so bullVotes + bearVotes can be below 5.
+				// sign. A flat slope gives neither side a vote, so bullVotes + bearVotes can be
+				// below 5.
 				double slope200 = (LinReg(200)[0] - LinReg(200)[1]);
 				double slope100 = (LinReg(100)[0] - LinReg(100)[1]);
 				double slope50 = (LinReg(50)[0] - LinReg(50)[1]);

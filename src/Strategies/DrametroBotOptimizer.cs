@@ -595,7 +595,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         #region Signal_Engine
 
         #region Divergence_Window_By_Mode
-        // On volume series the scan window is scaled by the bar size relative to a 300-volume anchorVolume;
+        // On volume series the scan window is scaled by the bar size relative to a 300-volume anchor;
         // other bar types use the fixed table.
         private int GetDivergenceStartByMode()
         {
